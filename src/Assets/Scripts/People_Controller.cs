@@ -1,0 +1,210 @@
+using UnityEngine;
+using System.Collections;
+using System;
+
+public class PeopleControllerBehaviour : MonoBehaviour
+{
+	public GameObject[] blockContainers;
+	public GameObject[] spawnPoints;
+	
+	//setup
+	public bool m_bAutoFindSpawnPoints = false;
+	
+	private bool arePeopleVisible;
+	
+    private System.Collections.ArrayList[] listOfLocations;
+	
+	private int blockIndex;
+	
+	private int staticPeopleCounter;
+	private bool makingStaticPeople;
+	
+	private GameObject[] people;
+	private Texture[][] peopleTextures;
+
+	#region Gettors and Settors
+	public bool ArePeopleVisible()
+	{
+		return arePeopleVisible;
+	}
+	#endregion
+	
+	//singleton
+    private static PeopleControllerBehaviour ms_Instance = null;
+    public static PeopleControllerBehaviour GetInstance() { return ms_Instance; }
+    void Awake() { ms_Instance = this; }
+	
+	void Start () 
+	{	
+		arePeopleVisible = true;
+	}
+	
+	void Update () 
+	{
+		if (makingStaticPeople)
+		{
+			MakingStaticPeople();
+		}
+	}
+	
+	public void StartMakingStaticPeople(GameObject[] p, Texture[][] pT)
+	{
+		people = p;
+		peopleTextures = pT;
+		
+		listOfLocations = new System.Collections.ArrayList[blockContainers.Length]; 
+		
+		//chose the individual statue locations from the editor
+		for(int i = 0; i<blockContainers.Length;i++)
+		{
+			listOfLocations[i] = new System.Collections.ArrayList();
+			Transform[] arrayOfTransformsInBlock = blockContainers[i].GetComponentsInChildren<Transform>();//Get All the locations where we want to spawn people in each block
+			
+			foreach(Transform childTransform in arrayOfTransformsInBlock)
+			{
+				if (childTransform.gameObject!=blockContainers[i])
+				{
+					listOfLocations[i].Add(childTransform);
+				}
+			}
+		}
+		
+		blockIndex = 0;
+		staticPeopleCounter = 0;
+		makingStaticPeople = true;
+	}
+	
+	
+	
+	private void MakingStaticPeople()
+	{
+		GameObject staticLady;
+		Renderer ladyModel;
+		
+		int peopleSex;
+		int womanLook;
+		bool correctGender = false;
+		
+		Transform pointTransform = (Transform)listOfLocations[blockIndex][staticPeopleCounter];
+		System.Random r = new System.Random();
+		
+		//chek for gender
+		if (pointTransform.gameObject.tag=="Man")
+		{
+			do{ 
+				peopleSex = r.Next(0, people.Length);
+				
+				if(String.Empty + people[peopleSex].gameObject.name[0] + people[peopleSex].gameObject.name[1] + people[peopleSex].gameObject.name[2] == "man") 
+				{
+					correctGender = true;
+				}
+			}while(correctGender != true);
+			correctGender = false;
+		}
+		else if (pointTransform.gameObject.tag=="Woman")
+		{
+			do{ 
+				peopleSex = r.Next(0, people.Length);
+				
+				if(String.Empty + people[peopleSex].gameObject.name[0] + people[peopleSex].gameObject.name[1] + people[peopleSex].gameObject.name[2] == "wom") 
+				{
+					correctGender = true;
+				}
+			}while(correctGender != true);
+			correctGender = false;
+		}
+		else{ 	//providing generatesd numbers
+			peopleSex = r.Next(0, people.Length);
+		}
+		
+		womanLook = r.Next(0, peopleTextures[peopleSex].Length);
+		
+		//instanciate the humans dynamically with right texture
+		staticLady = Instantiate(people[peopleSex],pointTransform.position , pointTransform.rotation) as GameObject;
+		ladyModel = staticLady.GetComponentInChildren<Renderer>();
+		
+		//change the models attributes
+		ladyModel.renderer.material.mainTexture = peopleTextures[peopleSex][womanLook];
+		ladyModel.renderer.castShadows = true;
+		ladyModel.renderer.receiveShadows = true;
+		
+		Destroy(staticLady.GetComponent<DynamicHumanBehaviour>());
+		Destroy(staticLady.transform.Find("body/blob shadow projector").gameObject);
+		staticLady.transform.parent = blockContainers[blockIndex].transform;
+		
+		//destroy the objects created in the editor
+		Destroy(pointTransform.gameObject);
+		
+		staticPeopleCounter++;
+		if(staticPeopleCounter == listOfLocations[blockIndex].Count)
+		{
+			blockIndex++;
+			staticPeopleCounter = 0;
+		}
+		
+		if(blockIndex == listOfLocations.Length)
+		{
+			makingStaticPeople = false;
+			people = null;
+			peopleTextures = null;
+		}
+		
+	}
+	
+	public void StartMakingDynamicPeople(GameObject[] people, Texture[][] peopleTextures)
+	{
+		foreach(GameObject sp in spawnPoints)
+		{
+			DynamicHumanSpawnPointBehaviour script = sp.GetComponent<DynamicHumanSpawnPointBehaviour>();
+			script.SetDynamicPeopleData(people, peopleTextures, arePeopleVisible);
+		}
+	}
+	
+	public void ShowOrHidePeople(bool visibility)
+	{
+		if (arePeopleVisible != visibility)
+		{
+			//show or hide the static people blocks
+			foreach(GameObject bc in blockContainers)
+			{
+				bc.SetActive(visibility);
+			}
+	
+			for (int i=0; i<spawnPoints.Length; i++)
+			{
+				DynamicHumanSpawnPointBehaviour script = spawnPoints[i].GetComponent<DynamicHumanSpawnPointBehaviour>();
+				
+				if(visibility == true)
+				{
+					spawnPoints[i].SetActive(true);
+					script.PauseMakingPeople(false);
+				}
+				else
+				{
+					script.PauseMakingPeople(true);
+					spawnPoints[i].SetActive(false);
+				}
+			}
+			arePeopleVisible = visibility;
+		}
+	}
+	
+	void OnDrawGizmosSelected()
+	{
+		if (m_bAutoFindSpawnPoints)
+		{
+			m_bAutoFindSpawnPoints = false;
+			
+			Transform dynamicPeopleTransform = this.transform.Find("dynamic_people_tracks");
+			DynamicHumanSpawnPointBehaviour[] spawnPointTransforms = dynamicPeopleTransform.GetComponentsInChildren<DynamicHumanSpawnPointBehaviour>();
+            if (spawnPointTransforms.Length > 0)
+            {
+                spawnPoints = new GameObject[spawnPointTransforms.Length];
+                for (int i = 0; i < spawnPointTransforms.Length; i++)
+                {
+                    spawnPoints[i] = spawnPointTransforms[i].gameObject;
+                }
+            }
+		}
+	}
+}

@@ -1,0 +1,10 @@
+public enum ControllerType {
+	UpButton,
+	DownButton,
+	MenuButton,
+	NextOrbitButton,
+	PrevOrbitButton,
+	ZoomInOrbitButton,
+	ZoomOutOrbitButton,
+	FlatExitButton
+}

@@ -1,0 +1,9 @@
+public enum ViewMode
+{
+	ORBITAL = 0,
+	FREE,
+	FPS,
+	PATH,
+	CUBEMAP,
+	FLAT_FPS
+}

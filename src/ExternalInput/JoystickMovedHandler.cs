@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public delegate void JoystickMovedHandler (Vector3 relativeVector);
