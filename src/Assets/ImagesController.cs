@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Networking;
 using System.Collections;
 
 // single instance of this class prepares all DLC textures. So that, main menu is smooth

@@ -5,5 +5,6 @@ public enum ViewMode
 	FPS,
 	PATH,
 	CUBEMAP,
-	FLAT_FPS
+	FLAT_FPS,
+	FLAT_TOP
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-public delegate void DaytimeChangedHandler(Vector3 lightVec);
 
 [AddComponentMenu("EVLENO/Daytimes Controller")]
 public class DaytimesControllerBehaviour : MonoBehaviour

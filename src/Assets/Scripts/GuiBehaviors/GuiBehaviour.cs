@@ -533,7 +533,7 @@ public class GuiBehaviour : MonoBehaviour {
 					if(investmentMenuMode==InvestmentMenuMode.PickFromSelected) {
 						rect = new Rect(subMenuPos1, 0, subMenusHeight, subMenusHeight);
 						if(GUI.Button(rect, string.Empty, sqButtonStyle)) {
-							ImagesController.Instance().DownloadRemainingIcons();
+							StartCoroutine(ImagesController.Instance().DownloadRemainingIcons());
 							ShowInvestmentMenu(InvestmentMenuMode.Init);
 							drawWelcomeScreen = false;
 						}

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-public delegate void SimpleTouchHandler(Vector2 touchPos);
 
 public class TouchPadBehaviour : MonoBehaviour
 {

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Marks a car prefab's static form: DynamicCarSpawnPointBehaviour removes it from the cars it spawns.
+public class StaticCarBehaviour : MonoBehaviour
+{
+}

@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The stand-in is one engine per process: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the app as the example does, on a fresh prefs/cache folder, and reads or clicks its screen.</summary>
+public static class TestWorld
+{
+	public static string Start(string dataFolder = null)
+	{
+		Engine.Reset();
+		Engine.EchoToConsole = false;
+		dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "unity-standin-tests", Guid.NewGuid().ToString("N"));
+		Engine.DataFolder = dataFolder;
+		Scenes.Start();
+		return dataFolder;
+	}
+
+	/// <summary>Runs frames until the condition holds (at most max frames).</summary>
+	public static void RunUntil(Func<bool> condition, int max = 300)
+	{
+		for (int i = 0; i < max && !condition(); i++) Engine.RunFrame();
+		Assert.True(condition(), "condition not reached; log:\n" + string.Join("\n", Engine.Log.TakeLast(20)));
+	}
+
+	public static GuiItem Item(string text, string kind = null)
+	{
+		return Engine.GuiItems.FirstOrDefault(i => i.Visible && (kind == null || i.Kind == kind) && (i.Text == text || i.Texture == text));
+	}
+
+	public static bool Shows(string text) { return Item(text) != null; }
+
+	/// <summary>Clicks the centre of the item showing text (or a texture of that name), then runs 3 frames.</summary>
+	public static void Click(string text)
+	{
+		GuiItem item = Engine.GuiItems.LastOrDefault(i => i.Visible && i.Kind == "Button" && (i.Text == text || i.Texture == text)) ?? Item(text);
+		Assert.True(item != null, "nothing on screen shows '" + text + "':\n" + Program.Screen());
+		Engine.Click(item.CenterX, item.CenterY);
+		Engine.RunFrames(3);
+	}
+}
