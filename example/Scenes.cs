@@ -21,7 +21,7 @@ public static partial class Scenes
 		var go = new GameObject(name);
 		if (parent != null) go.transform.parent = parent;
 		go.transform.localPosition = position;
-		foreach (Type t in components) Fill(go.AddComponent(t));
+		foreach (Type t in components) go.AddComponent(t);
 		return go;
 	}
 
@@ -31,13 +31,18 @@ public static partial class Scenes
 	}
 
 	/// <summary>The inspector's blank art: every empty texture, texture array, skin, font, mesh and material field.</summary>
+	static void Fill(params Component[] components)
+	{
+		foreach (Component c in components) Fill(c);
+	}
+
 	static void Fill(Component c)
 	{
 		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 		{
 			if (f.GetValue(c) != null && !(f.GetValue(c) is UnityEngine.Object o && o == null)) continue;
 			Type t = f.FieldType;
-			if (t == typeof(Texture2D) || t == typeof(Texture)) f.SetValue(c, Blank(f.Name));
+			if (t == typeof(Texture2D) || t == typeof(Texture)) f.SetValue(c, Blank(f.Name == "texture" ? c.name : f.Name));
 			else if (t == typeof(Texture2D[]))
 			{
 				var a = new Texture2D[4];
@@ -113,7 +118,7 @@ public static partial class Scenes
 		display.touchPad = touchPad;
 		display.flatHighlight = Box("flat_highlight", null, Vector3.zero, Vector3.one);
 		display.flatHighlight.SetActive(false);
-		Make<FlatListControllerBehaviour>("FlatListController", null, Vector3.zero);
+		FlatListControllerBehaviour flatList = Make<FlatListControllerBehaviour>("FlatListController", null, Vector3.zero);
 
 		GuiBehaviour gui = Make<GuiBehaviour>("GUI", null, Vector3.zero);
 		gui.mainController = controllers.GetComponent<MainControllerBehaviour>();
@@ -126,5 +131,7 @@ public static partial class Scenes
 		gui.highlightColor = Color.cyan;
 		gui.loadingColor = Color.white;
 		gui.welcomeTextColor = Color.white;
+		Fill(gui, joystick, touchPad, display, flatList);
+		Fill(touchPad.buttons);
 	}
 }
