@@ -47,8 +47,13 @@ public static partial class Scenes
 		Make("border_air", null, Vector3.zero, typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(300f, 1f, 300f);
 		Make("border_ground", null, Vector3.zero, typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(300f, 1f, 300f);
 		GameObject path = Make("AnimationPath", null, Vector3.zero, typeof(PathController));
+		path.GetComponent<PathController>().m_fStepSize = 1f; // keys tens of metres apart: 0.1 stops each leg after 100 steps (10 m)
 		Vector3[] keys = { new Vector3(-30f, 10f, -30f), new Vector3(30f, 12f, -30f), new Vector3(40f, 10f, 20f), new Vector3(-20f, 8f, 30f) };
-		for (int i = 0; i < keys.Length; i++) Make("key_" + i, path.transform, keys[i], typeof(PathPointEditor));
+		for (int i = 0; i < keys.Length; i++) Make("key_" + i, path.transform, keys[i], typeof(PathPointEditor)).transform.LookAt(new Vector3(10f, 0f, 0f));
+		// safe start points of the free and FPS views (free starts 8 m above the one closest to the camera)
+		GameObject safePoints = Make("safe_points", null, Vector3.zero, typeof(SafePointManager));
+		Make("safe_point_east", safePoints.transform, new Vector3(35f, 2f, 0f));
+		Make("safe_point_south", safePoints.transform, new Vector3(0f, 2f, -25f));
 
 		// extra content: plants, people and cars controllers with their markers and tracks
 		GameObject plants = Make("plants_controller", null, Vector3.zero, typeof(PlantsControllerBehaviour));
@@ -65,6 +70,7 @@ public static partial class Scenes
 		GameObject peopleTrack = Make("track_01", Make("dynamic_people_tracks", people.transform, Vector3.zero).transform, Vector3.zero);
 		GameObject[] walk = Track<DynamicHumanWaypointBehaviour>(peopleTrack, new Vector3(-6f, 0f, -12f), new Vector3(0f, 0f, -12f), new Vector3(6f, 0f, -12f));
 		foreach (GameObject w in walk) { var wp = w.GetComponent<DynamicHumanWaypointBehaviour>(); wp.turnRange = 1f; wp.waypointWeight = 1f; }
+		Branch<DynamicHumanWaypointBehaviour>(walk[1], "wp_04F", new Vector3(0f, 0f, -6f)).waypointWeight = 1f; // at wp_02: on (1) or turn left (1)
 		DynamicHumanSpawnPointBehaviour humanSpawn = Make<DynamicHumanSpawnPointBehaviour>("spawn_01", peopleTrack.transform, new Vector3(-10f, 0f, -12f));
 		humanSpawn.nextWaypoint = walk[0]; humanSpawn.numberOfPeople = 3; humanSpawn.timeDelayBase = 2f;
 		people.spawnPoints = new[] { humanSpawn.gameObject };
@@ -75,6 +81,7 @@ public static partial class Scenes
 		GameObject carTrack = Make("track_01", Make("dynamic_cars_tracks", cars.transform, Vector3.zero).transform, Vector3.zero);
 		GameObject[] drive = Track<DynamicCarWaypointBehaviour>(carTrack, new Vector3(-10f, 0f, -20f), new Vector3(10f, 0f, -20f), new Vector3(25f, 0f, -20f));
 		foreach (GameObject w in drive) w.GetComponent<DynamicCarWaypointBehaviour>().turnRange = 3f;
+		Branch<DynamicCarWaypointBehaviour>(drive[1], "wp_04F", new Vector3(10f, 0f, -35f)).weight = 2f; // at wp_02: on (1) or turn right (2)
 		DynamicCarSpawnPointBehaviour carSpawn = Make<DynamicCarSpawnPointBehaviour>("spawn_01", carTrack.transform, new Vector3(-25f, 0f, -20f));
 		carSpawn.nextNeighbor = drive[0]; carSpawn.numberOfCars = 2; carSpawn.timeDelayBase = 3f;
 		cars.spawnPoints = new[] { carSpawn.gameObject };
@@ -105,6 +112,16 @@ public static partial class Scenes
 		GameObject go = Box(name, parent, position, size);
 		Object.DestroyImmediate(go.GetComponent<BoxCollider>());
 		return go;
+	}
+
+	/// <summary>A second way out of a waypoint: a "Finish" waypoint added to its neighbors.</summary>
+	static T Branch<T>(GameObject from, string name, Vector3 position) where T : Component
+	{
+		GameObject end = Make(name, from.transform.parent, position, typeof(T));
+		end.tag = "Finish";
+		if (from.GetComponent<T>() is DynamicHumanWaypointBehaviour h) { h.neighbors = new[] { h.neighbors[0], end }; end.GetComponent<DynamicHumanWaypointBehaviour>().neighbors = new GameObject[0]; }
+		if (from.GetComponent<T>() is DynamicCarWaypointBehaviour c) { c.neighbors = new[] { c.neighbors[0], end }; end.GetComponent<DynamicCarWaypointBehaviour>().neighbors = new GameObject[0]; }
+		return end.GetComponent<T>();
 	}
 
 	/// <summary>Waypoints in a row, each leading to the next; the last is tagged "Finish".</summary>

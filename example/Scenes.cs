@@ -108,6 +108,8 @@ public static partial class Scenes
 		camera.prevButton = Button("PrevOrbitButton", ControllerType.PrevOrbitButton, Placement.LeftBottom, 40, 40);
 		camera.nextButton = Button("NextOrbitButton", ControllerType.NextOrbitButton, Placement.LeftBottom, 150, 40);
 		camera.otherButtons = new[] { menu, flatExit };
+		touchPad.placement = TouchPadBehaviour.Placement.FullScreen; // turns the view anywhere; a tap picks a flat
+		touchPad.notifyOfSimpleTouch = true;
 		touchPad.joysticks = new[] { joystick };
 		touchPad.buttons = new[] { menu, flatExit, camera.upButton, camera.downButton, camera.zoomInButton, camera.zoomOutButton, camera.prevButton, camera.nextButton };
 

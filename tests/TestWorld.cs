@@ -42,4 +42,18 @@ public static class TestWorld
 		Engine.Click(item.CenterX, item.CenterY);
 		Engine.RunFrames(3);
 	}
+
+	/// <summary>First start, ticks and saves Green Park, opens it; returns when its 3D view takes input (menu button on).
+	/// watch, if given, sees every frame of the loading.</summary>
+	public static void OpenGreenPark(Action watch = null)
+	{
+		Start();
+		RunUntil(() => Shows("Continue"));
+		Click("Continue");
+		Engine.RunFrames(5);
+		Engine.Click(220, 594); Engine.RunFrames(3);
+		Engine.Click(1100, 74); Engine.RunFrames(10);
+		Engine.Click(220, 574);
+		RunUntil(() => { watch?.Invoke(); return CameraControllerBehaviour.Instance().otherButtons[0].enabled; });
+	}
 }

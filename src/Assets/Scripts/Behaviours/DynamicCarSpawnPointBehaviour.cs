@@ -108,6 +108,7 @@ public class DynamicCarSpawnPointBehaviour : MonoBehaviour
 				car.transform.parent = myTransform;
 				
 				carCounter++;
+				ms_iTotalCount++;
 				timeCounter = timeDelayBase;
 				if(extraRandomTimeDelay)
 				{

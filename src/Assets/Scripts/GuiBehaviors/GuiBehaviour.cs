@@ -1454,6 +1454,7 @@ public class GuiBehaviour : MonoBehaviour {
 				}
 			} else {
 				useExternalSketch = true;
+				isSketchAvailable = true;
 				externalSketchUrl = flatInfo.externalSketchURL;
 			}
 		}
@@ -1529,7 +1530,7 @@ public class GuiBehaviour : MonoBehaviour {
 			}
 			rect = new Rect(xPos, yPos, 600-2*padding, elementsRealHeight);
 			brButtonStyle = MyFuncs.CalcFontSizeBasedOnHeight(Texts.Get("flat_info-sketch"), rect.height, brButtonStyle);
-			if(flatInfo.sketch!=null) {
+			if(flatInfo.sketch!=null || useExternalSketch) {
 				if(GUI.Button(rect, Texts.Get("flat_info-sketch"), brButtonStyle)) {
 					if(useExternalSketch) {
 						Application.OpenURL(externalSketchUrl);
