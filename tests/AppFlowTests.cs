@@ -21,15 +21,6 @@ public class AppFlowTests
 
 	static GuiItem Sketch { get { return TestWorld.Item("A1_sketch", "Texture"); } }
 
-	static void Hold(string item, int frames)
-	{
-		GuiItem b = TestWorld.Item(item);
-		Engine.TouchBegin(b.CenterX, b.CenterY);
-		Engine.RunFrames(frames);
-		Engine.TouchEnd(b.CenterX, b.CenterY);
-		Engine.RunFrames(2);
-	}
-
 	/// <summary>Makes a copy of the sample data folders, edited by edit, the data path until disposed.</summary>
 	sealed class SampleCopy : IDisposable
 	{
@@ -116,12 +107,12 @@ public class AppFlowTests
 		TestWorld.Click("Sketch");
 		Assert.Equal(new Rect(394, 250, 400, 300), Sketch.Screen); // 400x300 PNG, centred left of the buttons
 
-		Hold("sketchIcons_0", 30);
+		TestWorld.Hold("sketchIcons_0", 30);
 		Assert.True(Sketch.Screen.width > 500, "zoomed in: " + Sketch.Screen);
-		Hold("sketchIcons_1", 100);
+		TestWorld.Hold("sketchIcons_1", 100);
 		Rect before = Sketch.Screen;
 		Assert.Equal(200f, before.width, 5f); // zoomed out to half (0.01 steps), no further
-		Hold("sketchIcons_1", 10);
+		TestWorld.Hold("sketchIcons_1", 10);
 		Assert.Equal(before, Sketch.Screen);
 		Engine.Drag(400, 400, 600, 300, 10);
 		Engine.RunFrames(13);

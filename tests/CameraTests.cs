@@ -36,15 +36,6 @@ public class CameraTests
 		TestWorld.Click("backIcon");
 	}
 
-	static void Hold(string button, int frames)
-	{
-		GuiItem b = TestWorld.Item(button);
-		Engine.TouchBegin(b.CenterX, b.CenterY);
-		Engine.RunFrames(frames);
-		Engine.TouchEnd(b.CenterX, b.CenterY);
-		Engine.RunFrames(2);
-	}
-
 	[Fact]
 	public void OrbitViewTurnsWithTheTouchPadAndMovesToTheNextOrbitPoint()
 	{
@@ -70,18 +61,18 @@ public class CameraTests
 	public void ZoomNarrowsTheViewAtTheBaseRadiusAndWidensTheRadiusOnlyAtTheFullView()
 	{
 		TestWorld.OpenGreenPark();
-		Hold("ZoomInButton", 30); // at the base radius: FOV 60 - 30 * 15/30
+		TestWorld.Hold("ZoomInButton", 30); // at the base radius: FOV 60 - 30 * 15/30
 		Engine.RunFrames(30);
 		Near(45f, Cam.mainCamera.fieldOfView, 1f, "FOV after zoom in");
 		Near(30f, Flat(Pos, OrbitPoint(1)), 0.2f, "radius after zoom in");
 		Near(270f, Bearing(OrbitPoint(1)), 0.5f, "a held button does not turn the camera");
 
-		Hold("ZoomOutButton", 70); // FOV back to 60 first (30 frames), then radius + 0.4 a frame up to m_fMaxOrbit 40
+		TestWorld.Hold("ZoomOutButton", 70); // FOV back to 60 first (30 frames), then radius + 0.4 a frame up to m_fMaxOrbit 40
 		Engine.RunFrames(70);
 		Near(60f, Cam.mainCamera.fieldOfView, 1f, "FOV after zoom out");
 		Near(40f, Flat(Pos, OrbitPoint(1)), 0.2f, "radius after zoom out");
 
-		Hold("ZoomInButton", 150); // radius back to 30 (25 frames), then FOV down to its floor 20
+		TestWorld.Hold("ZoomInButton", 150); // radius back to 30 (25 frames), then FOV down to its floor 20
 		Engine.RunFrames(70);
 		Near(30f, Flat(Pos, OrbitPoint(1)), 0.2f, "radius after a long zoom in");
 		Assert.Equal(20f, Cam.mainCamera.fieldOfView);
@@ -167,12 +158,12 @@ public class CameraTests
 		TestWorld.OpenGreenPark();
 		PickView("Free view");
 		float y0 = Pos.y;
-		Hold("UpButton", 15);
+		TestWorld.Hold("UpButton", 15);
 		float y1 = Pos.y;
 		Assert.True(y1 > y0 + 4f, "up: " + y0 + " -> " + y1);
 		Engine.RunFrames(10);
 		Assert.Equal(y1, Pos.y); // stopped on release
-		Hold("DownButton", 10);
+		TestWorld.Hold("DownButton", 10);
 		Assert.True(Pos.y < y1 - 3f, "down: " + y1 + " -> " + Pos.y);
 	}
 

@@ -16,6 +16,8 @@ public static class TestWorld
 		Engine.EchoToConsole = false;
 		dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "unity-standin-tests", Guid.NewGuid().ToString("N"));
 		Engine.DataFolder = dataFolder;
+		DynamicCarSpawnPointBehaviour.ms_iTotalCount = 0; // a fresh program: the traffic counters start at 0
+		DynamicHumanSpawnPointBehaviour.ms_iTotalCount = 0;
 		Scenes.Start();
 		return dataFolder;
 	}
@@ -41,6 +43,16 @@ public static class TestWorld
 		Assert.True(item != null, "nothing on screen shows '" + text + "':\n" + Program.Screen());
 		Engine.Click(item.CenterX, item.CenterY);
 		Engine.RunFrames(3);
+	}
+
+	/// <summary>Holds a finger on the item showing text for a number of frames, then lifts it.</summary>
+	public static void Hold(string text, int frames)
+	{
+		GuiItem b = Item(text);
+		Engine.TouchBegin(b.CenterX, b.CenterY);
+		Engine.RunFrames(frames);
+		Engine.TouchEnd(b.CenterX, b.CenterY);
+		Engine.RunFrames(2);
 	}
 
 	/// <summary>First start, ticks and saves Green Park, opens it; returns when its 3D view takes input (menu button on).

@@ -12,12 +12,6 @@ public class TrafficTests
 	class Seen { public string name, lastTarget; public GameObject target; public Vector3 last; public int frames; public float firstAlpha, lastAlpha; }
 
 	/// <summary>Opens Green Park. The spawn points' static counters live on, as in Unity, across scenes: a restart zeroes them.</summary>
-	static void Open()
-	{
-		DynamicCarSpawnPointBehaviour.ms_iTotalCount = 0;
-		DynamicHumanSpawnPointBehaviour.ms_iTotalCount = 0;
-		TestWorld.OpenGreenPark();
-	}
 
 	static DynamicHumanBehaviour[] People() { return UnityEngine.Object.FindObjectsOfType<DynamicHumanBehaviour>(); }
 	static DynamicCarBehaviour[] Cars() { return UnityEngine.Object.FindObjectsOfType<DynamicCarBehaviour>(); }
@@ -51,7 +45,7 @@ public class TrafficTests
 	[Fact]
 	public void ExtraContentStandsAtMarkersAndDisplayMenuHidesIt()
 	{
-		Open();
+		TestWorld.OpenGreenPark();
 		TestWorld.RunUntil(() => Find("people_controller/static_people/block_01").childCount == 2 && Find("cars_controller/static_cars_locations").childCount == 1);
 		Transform plants = Find("plants_controller/static_plants_locations");
 		Assert.Equal(new[] { "(-8.0, 0.0, -8.0)", "(8.0, 0.0, -8.0)" }, plants.Cast<Transform>().Select(p => p.position.ToString()).OrderBy(s => s));
@@ -83,7 +77,7 @@ public class TrafficTests
 	[Fact]
 	public void PeopleAndCarsWalkTheirTracksAndVanishAtFinish()
 	{
-		Open();
+		TestWorld.OpenGreenPark();
 		List<Seen> seen = WatchUntilAllFinished(1200);
 		Assert.Equal(3, seen.Count(s => !s.name.StartsWith("car")));
 		Assert.Equal(2, seen.Count(s => s.name.StartsWith("car")));
@@ -101,7 +95,7 @@ public class TrafficTests
 	[Fact]
 	public void EndlessSpawnPointsStopAtTenCarsAndTwentyPeople()
 	{
-		Open();
+		TestWorld.OpenGreenPark();
 		var cars = Find("cars_controller/dynamic_cars_tracks/track_01/spawn_01").GetComponent<DynamicCarSpawnPointBehaviour>();
 		var people = Find("people_controller/dynamic_people_tracks/track_01/spawn_01").GetComponent<DynamicHumanSpawnPointBehaviour>();
 		cars.infinteNumberOfCars = true; cars.timeDelayBase = 0.1f;
@@ -123,7 +117,7 @@ public class TrafficTests
 	[Fact]
 	public void MoversTakeOnlyWeightedNeighborsAndTurnIntoThem()
 	{
-		Open();
+		TestWorld.OpenGreenPark();
 		// both wp_02 lead on to wp_03F (straight on) or wp_04F (a turn)
 		Find("people_controller/dynamic_people_tracks/track_01/wp_03F").GetComponent<DynamicHumanWaypointBehaviour>().waypointWeight = 0f;
 		Find("cars_controller/dynamic_cars_tracks/track_01/wp_03F").GetComponent<DynamicCarWaypointBehaviour>().weight = 3f;
@@ -133,7 +127,7 @@ public class TrafficTests
 		Assert.All(seen.Where(s => s.name.StartsWith("car")), s => Assert.Equal("wp_03F", s.lastTarget));
 
 		// and the other way round for the cars: they all turn right at wp_02, body and front wheels with them
-		Open();
+		TestWorld.OpenGreenPark();
 		Find("cars_controller/dynamic_cars_tracks/track_01/wp_03F").GetComponent<DynamicCarWaypointBehaviour>().weight = 0f;
 		Func<DynamicCarBehaviour, bool> turned = c => c.targetWaypoint.name == "wp_04F" && c.transform.position.z < -25f;
 		TestWorld.RunUntil(() => Cars().Any(turned), 600);
@@ -147,7 +141,7 @@ public class TrafficTests
 	[Fact]
 	public void MoversHideWhenFarFromOrBehindTheCamera()
 	{
-		Open();
+		TestWorld.OpenGreenPark();
 		TestWorld.RunUntil(() => People().Length > 0 && Cars().Length > 0 && Time.frameCount > 200);
 		CameraControllerBehaviour.Instance().enabled = false; // the test holds the camera
 		Transform cam = CameraControllerBehaviour.Instance().transform.GetComponentInChildren<Camera>().transform;
@@ -180,7 +174,7 @@ public class TrafficTests
 	[Fact]
 	public void ExtraCarsSkipMissingFilesAndSplitByPrefabFlags()
 	{
-		Open();
+		TestWorld.OpenGreenPark();
 		TestWorld.RunUntil(() => Cars().Length == 2, 400);
 		string folder = Path.Combine(Path.GetTempPath(), "unity-standin-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Path.Combine(folder, "XMLs"));

@@ -129,14 +129,17 @@ public class MainControllerBehaviour : MonoBehaviour {
 		}
 	}
 	
+	private WWW BundleWWW(string path)
+	{
+		if(Application.isEditor) {
+			return new WWW("file://" + Application.dataPath + "/Bundles/" + path);
+		}
+		return new WWW(serverBundlesPath + path);
+	}
+	
 	public IEnumerator DownloadFlat(string path, string name)
 	{
-		WWW www;
-		if(Application.isEditor) {
-			www = new WWW("file://" + Application.dataPath + "/Bundles/" + path);
-		} else {
-			www = new WWW(serverBundlesPath + path);
-		}
+		WWW www = BundleWWW(path);
 		yield return www;
 		if(www.error != null) {
 			Debug.LogError("Flat model: " + name + "\n" + www.error);
@@ -149,12 +152,7 @@ public class MainControllerBehaviour : MonoBehaviour {
 	
 	public IEnumerator DownloadLightmapsForFlat(string path, string name)
 	{
-		WWW www;
-		if(Application.isEditor) {
-			www = new WWW("file://" + Application.dataPath + "/Bundles/" + path);
-		} else {
-			www = new WWW(serverBundlesPath + path);
-		}
+		WWW www = BundleWWW(path);
 		yield return www;
 		if(www.error != null) {
 			Debug.LogError("Flat lightmaps: " + name + "\n" + www.error);
