@@ -11,8 +11,6 @@ public class TrafficTests
 	/// <summary>What one mover showed while it lived.</summary>
 	class Seen { public string name, lastTarget; public GameObject target; public Vector3 last; public int frames; public float firstAlpha, lastAlpha; }
 
-	/// <summary>Opens Green Park. The spawn points' static counters live on, as in Unity, across scenes: a restart zeroes them.</summary>
-
 	static DynamicHumanBehaviour[] People() { return UnityEngine.Object.FindObjectsOfType<DynamicHumanBehaviour>(); }
 	static DynamicCarBehaviour[] Cars() { return UnityEngine.Object.FindObjectsOfType<DynamicCarBehaviour>(); }
 	static Transform Find(string path) { return GameObject.Find(path).transform; }
