@@ -293,7 +293,7 @@ namespace UnityEngine
 		private static bool Serialized(FieldInfo f)
 		{
 			if (f.DeclaringType.Assembly == typeof(Object).Assembly) return f.DeclaringType != typeof(Component) && f.DeclaringType != typeof(Behaviour) || f.Name == "enabledState";
-			if (f.IsNotSerialized || f.IsInitOnly) return false;
+			if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly) return false;
 			return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
 		}
 
