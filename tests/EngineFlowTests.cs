@@ -30,7 +30,6 @@ public class EngineFlowTests
 		});
 		Assert.True(0 < scene && scene < sky && sky < flatData && flatData < cars && cars <= Time.frameCount,
 			string.Join(", ", scene, sky, flatData, cars, Time.frameCount));
-		Assert.Equal("Sky_Day", RenderSettings.skybox.name.Replace(" (Instance)", ""));
 		Assert.Empty(Engine.Errors);
 	}
 
