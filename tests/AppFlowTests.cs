@@ -95,6 +95,12 @@ public class AppFlowTests
 		Assert.Equal(ViewMode.ORBITAL, Cam.GetViewMode());
 		Assert.True(FlatsControllerBehaviour.GetInstance().AreFlatModelsAvailable());
 		Assert.Equal("wolne", FlatsControllerBehaviour.GetInstance().GetFlatInfoByID("A1").status);
+
+		// opened again after "change investment": its scene bundle is in the cache now
+		TestWorld.Click("MenuButton"); TestWorld.Click("exitIcon"); TestWorld.Click("Change investment");
+		TestWorld.RunUntil(() => TestWorld.Shows("GreenPark_Loading_Small"));
+		TestWorld.Click("GreenPark_Loading_Small");
+		Assert.True(TestWorld.Shows("Loading the investment from the cache (3 MB)..."), Program.Screen());
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -190,7 +196,7 @@ public class AppFlowTests
 	[Fact]
 	public void TheMainMenuMailsShowsAndClearsTheCacheAndChangesToAnotherInvestment()
 	{
-		// a 2.5 MB scene bundle, so the cache size shows whole megabytes
+		// a 2.5 MB scene bundle and the others: the cache size rounds up to 3 MB
 		using (new SampleCopy(dir => File.AppendAllText(Path.Combine(dir, "Bundles/GreenPark_Scene.unity3d"), "#" + new string('x', 2500000) + "\n")))
 		{
 			TestWorld.OpenGreenPark();
@@ -203,7 +209,7 @@ public class AppFlowTests
 			Assert.Equal(new[] { "mailto:info@obrinor.example?subject=Aplikacja mobilna ObriNor" }, Engine.OpenedUrls);
 
 			TestWorld.Click("settingsIcon");
-			Assert.True(TestWorld.Shows("Cache size: 2 MB"), Program.Screen());
+			Assert.True(TestWorld.Shows("Cache size: 3 MB"), Program.Screen());
 			TestWorld.Click("Clear the cache");
 			Assert.True(TestWorld.Shows("Cache size: 0 MB"), Program.Screen());
 

@@ -10,7 +10,7 @@
 //   http://content.example/app/Android/           -> dataPath/     (XMLs/, Bundles/ of DaytimesControllerBehaviour)
 //   http://www.imagestore.example/WD/Android/     -> dataPath/     (Logos/ of ImagesController)
 //   http://www.imagestore.example/WD/             -> dataPath/     (Images/ of ImagesController)
-//   http://www.obrinor.example/WD/Android/        -> dataPath/     (Bundles/ named by GuiBehaviour's cache check)
+//   http://www.obrinor.example/WD/Android/        -> dataPath/     (Bundles/ of MainControllerBehaviour, GuiBehaviour's cache check)
 //   http://www.flatdata.example/XML%20Files/      -> dataPath/XMLs/ (FlatsControllerBehaviour's backup flat data)
 //   http://www.flatdata.example/                  -> dataPath/     (other flat data: database XMLs, sketches: Images/...)
 // So the server layout is the editor layout of src/Assets. No IP address is named by the scripts.

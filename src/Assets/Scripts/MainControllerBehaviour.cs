@@ -55,11 +55,7 @@ public class MainControllerBehaviour : MonoBehaviour {
 	{
 		XmlDataManager.MainSettingsData invData = XmlDataManager.GetInvestmentData(devNr, invNr);
 		
-		if(Application.isEditor) {
-			sceneWWW = WWW.LoadFromCacheOrDownload("file://" + Application.dataPath + "/Bundles/" + invData.sceneBundleName, invData.sceneBundleVersion);
-		} else {
-			sceneWWW = WWW.LoadFromCacheOrDownload(serverBundlesPath + invData.sceneBundleName, invData.sceneBundleVersion);
-		}
+		sceneWWW = WWW.LoadFromCacheOrDownload(serverBundlesPath + invData.sceneBundleName, invData.sceneBundleVersion);
 		yield return sceneWWW;
 		if(sceneWWW.error != null) {
 			Debug.LogError(invData.sceneBundleName + "\n" + sceneWWW.error);

@@ -1343,7 +1343,7 @@ public class GuiBehaviour : MonoBehaviour {
 	
 	private string GetCacheSize()
 	{
-		return Mathf.Round(Caching.spaceOccupied/1000000).ToString();
+		return Mathf.Round(Caching.spaceOccupied/1000000f).ToString();
 	}
 	
 	private void DrawFadeScreen()
