@@ -22,7 +22,7 @@ public class AppFlowTests
 	static GuiItem Sketch { get { return TestWorld.Item("A1_sketch", "Texture"); } }
 
 	/// <summary>Makes a copy of the sample data folders, edited by edit, the data path until disposed.</summary>
-	sealed class SampleCopy : IDisposable
+	internal sealed class SampleCopy : IDisposable
 	{
 		readonly string before = Application.dataPath;
 

@@ -240,6 +240,8 @@ public class EditorToolsTests
 
 		placer.SetNewDetailsLength(3);
 		Assert.Equal(new[] { bench, lamp, null }, placer.details);
+		placer.SetNewDetailsLength(3); // the present length keeps the list
+		Assert.Equal(new[] { bench, lamp, null }, placer.details);
 		placer.SetNewDetailsLength(1);
 		Assert.Equal(new[] { bench }, placer.details);
 	}

@@ -243,6 +243,15 @@ public class FlatsTests
 		Engine.RunFrames(3);
 		Assert.Equal(700f, TestWorld.Item("Flat 1").Screen.x);
 		Assert.True(TestWorld.Shows("Available") && TestWorld.Shows("Ground floor\n48.5 m2\n6000 EUR\n291000 EUR"));
+
+		// statuses hidden: A1 goes back, A2 steps aside hidden; shown again, A1 shows with the others
+		DisplayControllerBehaviour.Instance().SetDisplayActivity(DisplayType.FlatsStatus);
+		TestWorld.Click("Close");
+		Engine.Click(640, 400);
+		Engine.RunFrames(3);
+		Assert.False(Set("A2").flatHighlight.activeInHierarchy);
+		DisplayControllerBehaviour.Instance().SetDisplayActivity(DisplayType.FlatsStatus);
+		Assert.True(Set("A1").flatHighlight.activeInHierarchy);
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -71,6 +71,30 @@ public class TrafficTests
 		Assert.Empty(Engine.Errors);
 	}
 
+	// Job 10: PEOPLE and CARS hidden at start by the settings XML; their bundles arrive while hidden, and turned on they show.
+	[Fact]
+	public void PeopleAndCarsHiddenAtStartShowWhenTurnedOn()
+	{
+		using (new AppFlowTests.SampleCopy(dir =>
+		{
+			string xml = Path.Combine(dir, "XMLs/GreenPark.xml");
+			File.WriteAllText(xml, File.ReadAllText(xml).Replace("<PEOPLE AVAILABLE=\"TRUE\" ACTIVE=\"TRUE\"", "<PEOPLE AVAILABLE=\"TRUE\" ACTIVE=\"FALSE\"")
+				.Replace("<CARS AVAILABLE=\"TRUE\" ACTIVE=\"TRUE\"", "<CARS AVAILABLE=\"TRUE\" ACTIVE=\"FALSE\""));
+		}))
+		{
+			TestWorld.OpenGreenPark();
+			Transform people = Find("people_controller"), cars = Find("cars_controller");
+			TestWorld.RunUntil(() => people.Find("static_people/block_01/woman_01(Clone)") != null && cars.Find("static_cars_locations/car_01(Clone)") != null);
+			TestWorld.Click("MenuButton");
+			TestWorld.Click("displayIcon");
+			TestWorld.Click("People");
+			TestWorld.Click("Cars");
+			Assert.True(people.Find("static_people/block_01/man_01(Clone)").gameObject.activeInHierarchy);
+			Assert.True(cars.Find("static_cars_locations/car_01(Clone)").gameObject.activeInHierarchy);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
 	// Job 13: people and cars spawn, fade in, walk their tracks and fade out and vanish at a "Finish" waypoint.
 	[Fact]
 	public void PeopleAndCarsWalkTheirTracksAndVanishAtFinish()

@@ -86,7 +86,7 @@ public class PlaceDetails : MonoBehaviour
 		GameObject[] arrayOfDetails = details;
 		details = new GameObject[nb];
 		
-		if(details.Length>arrayOfDetails.Length)
+		if(details.Length>=arrayOfDetails.Length)
 		{
 			for(int i = 0; i<arrayOfDetails.Length;i++)
 			{

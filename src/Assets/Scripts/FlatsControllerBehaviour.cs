@@ -1483,12 +1483,8 @@ public class FlatsControllerBehaviour : MonoBehaviour
 			{
 				// move to old parent
 				disabledAvailabilityHighlight.transform.parent = availabilityHighlightsParent.transform;
-				// should we enable highlights
-				if(isFlatsStatusVisible)
-				{
-					// enable highlight
-					disabledAvailabilityHighlight.SetActive(true);
-				}
+				// enable highlight
+				disabledAvailabilityHighlight.SetActive(true);
 			}
 
 			// set new disabled highlight
@@ -1497,12 +1493,8 @@ public class FlatsControllerBehaviour : MonoBehaviour
 			// move to null parent
 			disabledAvailabilityHighlight.transform.parent = null;
 
-			// should we enable highlights
-			if(isFlatsStatusVisible)
-			{
-				// disable highlight
-				disabledAvailabilityHighlight.SetActive(false);
-			}
+			// disable highlight
+			disabledAvailabilityHighlight.SetActive(false);
 		}
 		// if flat is not set
 		else
@@ -1512,12 +1504,8 @@ public class FlatsControllerBehaviour : MonoBehaviour
 			{
 				// move to old parent
 				disabledAvailabilityHighlight.transform.parent = availabilityHighlightsParent.transform;
-				// should we enable highlights
-				if(isFlatsStatusVisible)
-				{
-					// enable highlight
-					disabledAvailabilityHighlight.SetActive(true);
-				}
+				// enable highlight
+				disabledAvailabilityHighlight.SetActive(true);
 				// mark that nothing is disabled
 				disabledAvailabilityHighlight = null;
 			}

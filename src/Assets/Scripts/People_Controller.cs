@@ -58,7 +58,7 @@ public class PeopleControllerBehaviour : MonoBehaviour
 		for(int i = 0; i<blockContainers.Length;i++)
 		{
 			listOfLocations[i] = new System.Collections.ArrayList();
-			Transform[] arrayOfTransformsInBlock = blockContainers[i].GetComponentsInChildren<Transform>();//Get All the locations where we want to spawn people in each block
+			Transform[] arrayOfTransformsInBlock = blockContainers[i].GetComponentsInChildren<Transform>(true);//Get All the locations where we want to spawn people in each block
 			
 			foreach(Transform childTransform in arrayOfTransformsInBlock)
 			{

@@ -127,12 +127,6 @@ public class CarsControllerBehaviour : MonoBehaviour
 		// Destroy marker.
 		Destroy(loc.gameObject);
 		
-		// Hide the static car if locationContainer is not active, so it stays hidden with the rest of static cars.
-		if(!locationsContainer.activeInHierarchy)
-		{
-			tempCar.SetActive(false);
-		}
-		
 		// Increment counter.
 		staticCarsCounter++;
 		
