@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -98,6 +99,32 @@ public class DaytimesTests
 		Engine.RunFrames(5);
 		Assert.Equal(new[] { "LightmapFar-0", "LightmapFar-1", "scene_lightmap_2" }, LightmapSettings.lightmaps.Select(l => l.lightmapFar.name));
 		Assert.Same(extra.lightmapFar, LightmapSettings.lightmaps[2].lightmapFar);
+
+		// a scene holding fewer lightmaps than the set: the set's all come in
+		LightmapSettings.lightmaps = new[] { LightmapSettings.lightmaps[0] };
+		Daytimes.ApplyDaytimeSetByName(Daytimes.GetActiveDaytimeNrByName() == 3 ? 0 : 3);
+		Engine.RunFrames(5);
+		Assert.Equal(new[] { "LightmapFar-0", "LightmapFar-1" }, LightmapSettings.lightmaps.Select(l => l.lightmapFar.name));
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void MissingLightmapBundlesAreReportedAndTheDaytimesStillApply()
+	{
+		using (new AppFlowTests.SampleCopy(dir =>
+		{
+			foreach (string f in Directory.GetFiles(Path.Combine(dir, "Bundles"), "GreenPark_LM_*")) File.Delete(f);
+		}))
+		{
+			TestWorld.OpenGreenPark();
+			Assert.Contains(Engine.Log, l => l.StartsWith("Error: GreenPark_LM_"));
+			Set other = Daytimes.GetActiveDaytimeNrByName() == 3 ? Morning : Night;
+			Daytimes.ApplyDaytimeSetByName(other == Night ? 3 : 0);
+			Engine.RunFrames(5);
+			Assert.Equal(other.intensity, GameObject.Find("directional_light").GetComponent<Light>().intensity);
+			Assert.Empty(LightmapSettings.lightmaps);
+			Assert.Empty(Engine.Errors);
+		}
 	}
 
 	[Fact]

@@ -91,16 +91,17 @@ public class FlatsTests
 		Assert.Equal("1 room", Flat("B$1").description);
 	}
 
-	// Job 3: a flat absent from the data is sold with "-" fields; lower-case id attribute; sketch spaces and ".PDF".
+	// Job 3: a flat absent from the data is sold with "-" fields; lower-case id attribute; sketch spaces and ".PDF";
+	// a floor of two digits; prices with no currency.
 	[Fact]
 	public void FlatDataRulesForMissingFlatsIdAttributesAndSketchNames()
 	{
 		string dir = NewFolder();
 		File.WriteAllText(Path.Combine(dir, "GreenPark_flats.xml"),
-			"<flats><flat ID=\"A1\"><number>1</number><status>free</status><sketch>A1 plan v2.png</sketch></flat>" +
+			"<flats><flat ID=\"A1\"><number>1</number><status>free</status><sketch>A1 plan v2.png</sketch><floor>12</floor><price_m2>6000</price_m2></flat>" +
 			"<flat id=\"A2\"><number>2</number><status>sold</status><sketch>A2.PDF</sketch></flat>" +
 			"<flat ID=\"B/1\"><number>4</number><status>reserved</status></flat></flats>");
-		OpenWithFlatData(dir);
+		OpenWithFlatData(dir, () => Fcb?.SetCurrencyName("NULL"));
 		Assert.Equal("http://www.flatdata.example/Images/A1%20plan%20v2.png", Flat("A1").sketchURL);
 		Assert.False(Flat("A1").useExternalSketch);
 		Assert.Equal(new[] { "2", "sprzedane" }, new[] { Flat("A2").flatNr, Flat("A2").status });
@@ -109,6 +110,8 @@ public class FlatsTests
 		Assert.Equal(new[] { "-", "-", "-", "-", "-", "-", "-", "sprzedane" }, Fields(Flat("A3")));
 		Assert.Equal("-", Flat("A3").sketchURL);
 		Assert.Equal(Color.red, Set("A3").flatHighlight.renderer.material.color);
+		Assert.Equal(new[] { "12", "6000" }, new[] { Flat("A1").floor, Flat("A1").priceM2 });
+		Assert.Equal(12, Set("A1").iFloor);
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -252,7 +255,31 @@ public class FlatsTests
 		Assert.False(Set("A2").flatHighlight.activeInHierarchy);
 		DisplayControllerBehaviour.Instance().SetDisplayActivity(DisplayType.FlatsStatus);
 		Assert.True(Set("A1").flatHighlight.activeInHierarchy);
+
+		// hovering block 1, block 2, then block 1 again: block 1's flats can be picked again
+		GameObject block1 = GameObject.Find("block_1"), block2 = GameObject.Find("block_2");
+		Fcb.SetBlockCollidersActive(block1);
+		Fcb.SetBlockCollidersActive(block2);
+		Fcb.SetBlockCollidersActive(block1);
+		Assert.Same(Flat("A2").collider, Fcb.PickFlat(ray));
 		Assert.Empty(Engine.Errors);
+	}
+
+	// Job 10: flats status marked available in a scene without the flats controller (and no flat list) is not offered.
+	[Fact]
+	public void FlatsStatusIsNotOfferedWithoutAFlatsControllerInTheScene()
+	{
+		using (new AppFlowTests.SampleCopy(dir =>
+		{
+			string xml = Path.Combine(dir, "XMLs/GreenPark.xml");
+			File.WriteAllText(xml, File.ReadAllText(xml).Replace("<FLAT_LIST AVAILABLE=\"TRUE\"/>", "<FLAT_LIST AVAILABLE=\"FALSE\"/>"));
+		}))
+		{
+			TestWorld.OpenGreenPark(() => { GameObject flats = GameObject.Find("flats_controller"); if (flats != null) flats.name = "flats"; });
+			Assert.Contains("Warning: There's no Flats Controller in the scene but flats status is available!", Engine.Log);
+			Assert.False(DisplayControllerBehaviour.Instance().IsDisplayAvailable(DisplayType.FlatsStatus));
+			Assert.Empty(Engine.Errors);
+		}
 	}
 
 	// Job 10: surroundings and flats status toggle; the underground garage swaps the tagged objects, turns the flat

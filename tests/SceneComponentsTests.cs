@@ -44,7 +44,7 @@ public class SceneComponentsTests
 	public void StaticObjectsContainer_CombinesChildMeshesPerMaterialOnAwake()
 	{
 		Material a = Mat("a"), b = Mat("b");
-		GameObject root = StaticContainer((new Vector3(0, 0, 5), 3, a), (new Vector3(0, 2, 0), 3, a), (Vector3.zero, 4, b));
+		GameObject root = StaticContainer((new Vector3(0, 0, 5), 3, a), (new Vector3(0, 2, 0), 3, a), (Vector3.zero, 4, b), (Vector3.zero, 3, null)); // an empty material slot is skipped
 
 		Assert.Equal(new[] { "combined_mesh", "combined_mesh" }, root.transform.Cast<Transform>().Select(t => t.name));
 		MeshFilter ofA = root.GetComponentsInChildren<MeshFilter>().Single(f => f.renderer.sharedMaterial == a);
@@ -55,6 +55,7 @@ public class SceneComponentsTests
 		Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, combined.triangles);
 		Assert.False(ofA.renderer.castShadows);
 		Assert.Equal(4, root.GetComponentsInChildren<MeshFilter>().Single(f => f.renderer.sharedMaterial == b).sharedMesh.vertexCount);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]

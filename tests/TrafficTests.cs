@@ -39,11 +39,17 @@ public class TrafficTests
 		return seen.Values.ToList();
 	}
 
-	// Job 12: the sample's PLANTS, PEOPLE and CARS bundles stand at their markers; the Display menu hides and shows each.
+	// Job 12: the sample's PLANTS, PEOPLE and CARS bundles stand at their markers (block containers without markers
+	// before and after block_01); the Display menu hides and shows each.
 	[Fact]
 	public void ExtraContentStandsAtMarkersAndDisplayMenuHidesIt()
 	{
-		TestWorld.OpenGreenPark();
+		TestWorld.OpenGreenPark(() =>
+		{
+			PeopleControllerBehaviour people = PeopleControllerBehaviour.GetInstance();
+			if (people != null && people.blockContainers.Length == 1)
+				people.blockContainers = new[] { new GameObject("empty_block_a"), people.blockContainers[0], new GameObject("empty_block_b") };
+		});
 		TestWorld.RunUntil(() => Find("people_controller/static_people/block_01").childCount == 2 && Find("cars_controller/static_cars_locations").childCount == 1);
 		Transform plants = Find("plants_controller/static_plants_locations");
 		Assert.Equal(new[] { "(-8.0, 0.0, -8.0)", "(8.0, 0.0, -8.0)" }, plants.Cast<Transform>().Select(p => p.position.ToString()).OrderBy(s => s));

@@ -247,7 +247,7 @@ public class FlatsControllerBehaviour : MonoBehaviour
 					isXmlOk = false;
 				}
 
-				if(!isXmlOk && flatData.databaseBackupUrls.Length > 0)
+				if(!isXmlOk && flatData.databaseBackupUrls.Length > i)
 				{
 					steam = new WWW("http://www.flatdata.example/XML%20Files/" + flatData.databaseBackupUrls[i]);
 					yield return steam;
@@ -431,7 +431,10 @@ public class FlatsControllerBehaviour : MonoBehaviour
 					{
 						if(scrFI.floor != "parter" && scrFI.floor != "Parter" && scrFI.floor != "poddasze" && scrFI.floor != "Poddasze")	
 						{
-							scrFI.floor = scrFI.floor.Substring(0, 1);
+							// the floor's number: its first sign and the digits after it
+							int floorLength = 1;
+							while(floorLength < scrFI.floor.Length && char.IsDigit(scrFI.floor[floorLength])) floorLength++;
+							scrFI.floor = scrFI.floor.Substring(0, floorLength);
 						}
 					}
 				}
@@ -479,9 +482,9 @@ public class FlatsControllerBehaviour : MonoBehaviour
 					{
 						if(scrFI.description.Length > 1)
 						{
-							if(scrFI.description.Substring(0, 1) == "1")
+							if(scrFI.description.Substring(0, 2) == "1 ")
 							{
-								scrFI.description = scrFI.description.Remove(2, 5);
+								scrFI.description = scrFI.description.Remove(2);
 								scrFI.description = scrFI.description.Insert(2, Texts.Get(78)); 
 							}
 						}
@@ -766,7 +769,7 @@ public class FlatsControllerBehaviour : MonoBehaviour
 
 		// === set price per m2
 		setToAdd.priceM2 = scrFI.priceM2;
-		if(setToAdd.priceM2.Substring(0, 1) != "-")
+		if(this.GetCurrencyName() != "NULL" && setToAdd.priceM2.Substring(0, 1) != "-")
 		{
 			string newPriceM2 = setToAdd.priceM2; // temporary variable for spliting currency and number
 			do
@@ -1358,6 +1361,10 @@ public class FlatsControllerBehaviour : MonoBehaviour
 			// activate new
 			activeBlock = hitBlock;
 			activeBlock.SetActive(true);
+			foreach(Transform flat in activeBlock.transform)
+			{
+				flat.gameObject.SetActive(true);
+			}
 		}
 	}
 
@@ -1455,7 +1462,8 @@ public class FlatsControllerBehaviour : MonoBehaviour
 		}
 
 		// add to flat list
-		AddFlatHighlight(fInfo.id, flatCopy);
+		if(fInfo != null)
+			AddFlatHighlight(fInfo.id, flatCopy);
 
 		// destroy old script components
 		Destroy(fInfo);
@@ -1872,6 +1880,10 @@ public class FlatsControllerBehaviour : MonoBehaviour
 		{
 			DestroyImmediate(LightmapSettings.lightmaps[LightmapSettings.lightmaps.Length - m_iFlatLightmapCount + i].lightmapFar, true);
 		}
+		// and take the flat's entries off the scene's lightmaps
+		LightmapData[] sceneLightmaps = LightmapSettings.lightmaps;
+		System.Array.Resize(ref sceneLightmaps, sceneLightmaps.Length - m_iFlatLightmapCount);
+		LightmapSettings.lightmaps = sceneLightmaps;
 
 		for(int i = 0; i < m_BuildingModels.Length; i++)
 		{

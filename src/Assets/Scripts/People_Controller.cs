@@ -21,6 +21,7 @@ public class PeopleControllerBehaviour : MonoBehaviour
 	
 	private GameObject[] people;
 	private Texture[][] peopleTextures;
+	private System.Random r = new System.Random();
 
 	#region Gettors and Settors
 	public bool ArePeopleVisible()
@@ -71,7 +72,9 @@ public class PeopleControllerBehaviour : MonoBehaviour
 		
 		blockIndex = 0;
 		staticPeopleCounter = 0;
-		makingStaticPeople = true;
+		//skip blocks without locations
+		while(blockIndex < listOfLocations.Length && listOfLocations[blockIndex].Count == 0) blockIndex++;
+		makingStaticPeople = blockIndex < listOfLocations.Length;
 	}
 	
 	
@@ -86,7 +89,6 @@ public class PeopleControllerBehaviour : MonoBehaviour
 		bool correctGender = false;
 		
 		Transform pointTransform = (Transform)listOfLocations[blockIndex][staticPeopleCounter];
-		System.Random r = new System.Random();
 		
 		//chek for gender
 		if (pointTransform.gameObject.tag=="Man")
@@ -136,7 +138,7 @@ public class PeopleControllerBehaviour : MonoBehaviour
 		Destroy(pointTransform.gameObject);
 		
 		staticPeopleCounter++;
-		if(staticPeopleCounter == listOfLocations[blockIndex].Count)
+		while(blockIndex < listOfLocations.Length && staticPeopleCounter == listOfLocations[blockIndex].Count)
 		{
 			blockIndex++;
 			staticPeopleCounter = 0;

@@ -76,6 +76,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 	{
 		//set if every display is available or not
 		displayData = new bool[8];
+		isAnyDisplayAvailable = false;
 		for (int i = 0; i < 7; i++)
 		{
 			AddDisplayData(i, false);
@@ -115,7 +116,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 		if (displayData[0] == true)
 		{
 			GameObject flats = GameObject.Find("flats_controller");
-			scrFCB = flats.GetComponent<FlatsControllerBehaviour>();
+			scrFCB = flats != null ? flats.GetComponent<FlatsControllerBehaviour>() : null;
 			if (scrFCB != null)
 			{
 				touchPad.SimpleTouchEvent += CheckFlatTouch;
@@ -191,6 +192,8 @@ public class DisplayControllerBehaviour : MonoBehaviour
 			
 			displayData[7] = false;
 		}
+		//displays switched off above are not available
+		isAnyDisplayAvailable = System.Array.IndexOf(displayData, true) >= 0;
 	}
 	
 	public bool IsAnyDisplayAvailable()

@@ -361,6 +361,12 @@ public class DynamicCarBehaviour : MonoBehaviour
 		//calculate distance to next waypoint for new iteration of movement
 		distanceToWaypoint -= Time.deltaTime * carSpeed;	
 	}
+	void OnDestroy()
+	{
+		// the material copies made for fading go with the car
+		if (orgMaterials == null) return;
+		foreach (Material[] materials in orgMaterials) foreach (Material m in materials) Destroy(m);
+	}
 	void FadeIn()
 	{
 		if(!isFadeInSet)
@@ -409,6 +415,7 @@ public class DynamicCarBehaviour : MonoBehaviour
 				fadeColor.a = 1f;
 				for (int i = 0; i < renderers.Length; i++)
 				{
+					foreach (Material faded in renderers[i].materials) Destroy(faded);
 					renderers[i].materials = orgMaterials[i];
 				}
 				isFadeInEnd = true;
@@ -449,7 +456,7 @@ public class DynamicCarBehaviour : MonoBehaviour
 				{
 					// fadeColor.a < opacityOfPart
 					// need to do this because wheel we can't change opacity on wheels, but we can on brake lights and windows
-					if(fadeColor.a < orgMaterials[rendererNumber][materialNumber].color.a)
+					if(!orgMaterials[rendererNumber][materialNumber].HasProperty("_Color") || fadeColor.a < orgMaterials[rendererNumber][materialNumber].color.a)
 					{
 						renderers[rendererNumber].materials[materialNumber].color = fadeColor;
 					}

@@ -25,6 +25,7 @@ public class CarsControllerBehaviour : MonoBehaviour
 	private bool makingStaticCars = false;
 	private System.Collections.ArrayList listOfLocations;
 	private int staticCarsCounter = 0;
+	private System.Random rng = new System.Random();
 
 	private void Awake()
 	{
@@ -80,7 +81,7 @@ public class CarsControllerBehaviour : MonoBehaviour
 
 		// Set making sequence.
 		staticCarsCounter = 0;
-		makingStaticCars = true;
+		makingStaticCars = listOfLocations.Count > 0;
 	}
 
 	private void MakingStaticCars()
@@ -93,7 +94,6 @@ public class CarsControllerBehaviour : MonoBehaviour
 		// Get the current location.
 		Transform loc = (Transform)listOfLocations[staticCarsCounter];
 		// Random a model and texture.
-		System.Random rng = new System.Random();
 		tempNr = rng.Next(cars.Length);
 		tempNr2 = rng.Next(carsTextures[tempNr].Length);
 

@@ -238,8 +238,15 @@ public class DaytimesControllerBehaviour : MonoBehaviour
 						lightmapSets[nrToStart].bundleVersion);
 				}
 				yield return lmWWW;
-				// Setup lightmap bundle here.
-				lightmapSets[nrToStart].bundle = lmWWW.assetBundle;
+				// Setup lightmap bundle here, if it came.
+				if (lmWWW.error != null)
+				{
+					Debug.LogError(lightmapSets[nrToStart].bundleName + "\n" + lmWWW.error);
+				}
+				else
+				{
+					lightmapSets[nrToStart].bundle = lmWWW.assetBundle;
+				}
 				lmWWW = null;
 
 				lightmapSets[nrToStart].isSetDone = true;
@@ -297,8 +304,15 @@ public class DaytimesControllerBehaviour : MonoBehaviour
 						(int)lightmapSets[l].bundleVersion);
 				}
 				yield return lmWWW;
-				// Setup lightmap bundle here.
-				lightmapSets[l].bundle = lmWWW.assetBundle;
+				// Setup lightmap bundle here, if it came.
+				if (lmWWW.error != null)
+				{
+					Debug.LogError(lightmapSets[l].bundleName + "\n" + lmWWW.error);
+				}
+				else
+				{
+					lightmapSets[l].bundle = lmWWW.assetBundle;
+				}
 				lmWWW = null;
 				
 				// Increment the counter.
@@ -478,14 +492,14 @@ public class DaytimesControllerBehaviour : MonoBehaviour
 			activeDaytimeNr = setNr;
 
 			// Check if we have ready lightmaps and apply them.
-			if( areLightmapsAvailable)
+			if( areLightmapsAvailable && lightmapSets[setNr].bundle != null)
 			{
 				// Remember how many lightmaps we have active.
 				int lmNb = 0;
 				if( LightmapSettings.lightmaps != null && LightmapSettings.lightmaps.Length != 0 )
 				{
-					// If there are already some, use that numbers.
-					lmNb = LightmapSettings.lightmaps.Length;
+					// If there are already some, keep them all, with room for the set's ones.
+					lmNb = Mathf.Max(LightmapSettings.lightmaps.Length, lightmapSets[setNr].numberOfLms);
 				}
 				else
 				{
@@ -502,7 +516,7 @@ public class DaytimesControllerBehaviour : MonoBehaviour
 				{
 					// First remove last references, if there are any.
 					if( LightmapSettings.lightmaps != null &&
-						LightmapSettings.lightmaps.Length != 0 &&
+						LightmapSettings.lightmaps.Length > j &&
 						LightmapSettings.lightmaps[j] != null &&
 						LightmapSettings.lightmaps[j].lightmapFar != null )
 					{

@@ -1415,6 +1415,7 @@ public class GuiBehaviour : MonoBehaviour {
 				flatStatusBackground.normal.background = flatStatusReserved;
 			} else if(flatInfo.status == "-") {
 				flatStatus = string.Empty;
+				flatStatusBackground.normal.background = null;
 			} else { // suposed to be 'sprzedane'
 				flatStatus = Texts.Get("flat_info-sold");
 				flatStatusBackground.normal.background = flatStatusSold;

@@ -128,6 +128,7 @@ public class StaticObjectsContainerBehaviour : MonoBehaviour
 
 				// cycle trough all materials done with current renderer and add their meshes to list
 				for( int m=0; m < materials.Length; m++ ) {	
+					if( materials[m] == null ) continue;
 					instance.subMeshIndex = System.Math.Min( m, instance.mesh.subMeshCount - 1 );
 
 					ArrayList objects = (ArrayList)materialToMesh[materials[m]];
