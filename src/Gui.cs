@@ -41,7 +41,7 @@ public class Gui{
 			do{
 				gS.fontSize--;
 				vector = gS.CalcSize(gCo);
-			}while(vector.y > maxheight);
+			}while(vector.y > maxheight && gS.fontSize > 1);
 
 		//Check to see if it is smaller...
 		}else if(vector.y < maxheight){

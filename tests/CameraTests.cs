@@ -58,6 +58,22 @@ public class CameraTests
 	}
 
 	[Fact]
+	public void ATouchPadKeepsItsFingerOutOfItsZoneUntilItLifts()
+	{
+		Engine.Reset();
+		Engine.EchoToConsole = false;
+		var pad = new GameObject("pad").AddComponent<TouchPadBehaviour>(); // right bottom: 970,580 310x220
+		Engine.RunFrame();
+		Engine.TouchBegin(100, 100); // another finger stays down
+		Engine.Drag(1100, 700, 600, 700, 5);
+		Engine.RunFrames(4);
+		Assert.True(pad.IsActive() && pad.GetAxis().x < 0); // out of the zone, still followed
+		Engine.RunFrames(4);
+		Assert.False(pad.IsActive());
+		Assert.Equal(Vector2.zero, pad.GetAxis());
+	}
+
+	[Fact]
 	public void ZoomNarrowsTheViewAtTheBaseRadiusAndWidensTheRadiusOnlyAtTheFullView()
 	{
 		TestWorld.OpenGreenPark();

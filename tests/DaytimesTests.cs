@@ -40,11 +40,11 @@ public class DaytimesTests
 	public void GreenParkStartsAtTheClocksDaytimeAndSwitchesInTheMenu()
 	{
 		var progress = new List<int>();
-		TestWorld.OpenGreenPark(() =>
+		TestWorld.InPolish(() => TestWorld.OpenGreenPark(() => // the settings' dotted numbers read on a comma locale too
 		{
 			GuiItem p = Engine.GuiItems.FirstOrDefault(i => i.Text.EndsWith("%"));
 			if (p != null) progress.Add(int.Parse(p.Text.TrimEnd('%')));
-		});
+		}));
 		int hour = DateTime.Now.Hour;
 		Set start = hour >= 5 && hour <= 10 ? Morning : hour >= 11 && hour <= 18 ? Day : Night;
 		Applied(start);

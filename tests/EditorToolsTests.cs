@@ -190,19 +190,24 @@ public class EditorToolsTests
 		Near(new Vector3(14, 0, -4), path.GetKeyPoint(3).m_vPos);
 		Near(Vector3.right, path.GetKeyPoint(0).m_vDir);
 
+		path.GetKeyPoint(2).m_fSpeedMul = 0.5f;
 		TextWriter saved = new StringWriter();
-		path.SaveToFile(ref saved);
 		var tp = new TextParser();
-		tp.LoadFromBuffer("// camera path\n" + saved);
-		tp.Next();
 		var loaded = new GameObject("loaded").AddComponent<PathController>();
-		loaded.LoadFromFile(ref tp);
+		TestWorld.InPolish(() =>
+		{
+			path.SaveToFile(ref saved);
+			tp.LoadFromBuffer("// camera path\n" + saved);
+			tp.Next();
+			loaded.LoadFromFile(ref tp);
+		});
 		Assert.Equal(4, loaded.GetKeyPointNum());
 		for (int i = 0; i < 4; i++)
 		{
 			Near(path.GetKeyPoint(i).m_vPos, loaded.GetKeyPoint(i).m_vPos);
 			Near(path.GetKeyPoint(i).m_vDir, loaded.GetKeyPoint(i).m_vDir);
 			Assert.Equal(path.GetKeyPoint(i).m_fSpeed, loaded.GetKeyPoint(i).m_fSpeed);
+			Assert.Equal(path.GetKeyPoint(i).m_fSpeedMul, loaded.GetKeyPoint(i).m_fSpeedMul);
 		}
 	}
 
@@ -254,6 +259,7 @@ public class EditorToolsTests
 		Assert.Equal(40, MyFuncs.CalcFontSize("Hello", new Vector2(101, 61), new GUIStyle { fontSize = 12 }).fontSize); // width bound
 		Assert.Equal(50, MyFuncs.CalcFontSizeBasedOnHeight("Hello", 61, new GUIStyle()).fontSize); // grows from 15
 		Assert.Equal(11, MyFuncs.CalcFontSizeBasedOnHeight("Hello", 14, new GUIStyle()).fontSize); // shrinks from 15
+		Assert.Equal(1, MyFuncs.CalcFontSizeBasedOnHeight("Hello", 10, new GUIStyle { padding = new RectOffset(0, 0, 6, 6) }).fontSize); // no room: the smallest
 
 		var image = new Texture2D(400, 200);
 		Assert.Equal(0.8f, Gui.GetImageFitScale(image, 0.25f, 0.5f), 4); // 320 px wide field
@@ -283,7 +289,7 @@ public class EditorToolsTests
 		tp.Next();
 		Assert.Equal("two words", tp.GetToken());
 		tp.Next();
-		Near(new Vector3(1, 2.5f, -3), tp.GetVector3());
+		TestWorld.InPolish(() => Near(new Vector3(1, 2.5f, -3), tp.GetVector3())); // dots on a comma locale too
 		tp.Next();
 		Assert.Equal(new Color(1, 0, 0.2f, 0.4f), tp.GetColorRGBA());
 		Assert.False(tp.Next());

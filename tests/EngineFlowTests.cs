@@ -112,6 +112,15 @@ public class EngineFlowTests
 		Vector3 stopped = Cam.transform.position;
 		Engine.RunFrames(10);
 		Assert.Equal(stopped, Cam.transform.position);
+
+		Engine.TouchBegin(stick.center.x, stick.center.y);
+		Engine.TouchMove(stick.center.x, stick.center.y - 50f);
+		Engine.RunFrames(5);
+		Engine.TouchCancel(stick.center.x, stick.center.y - 50f); // the system takes the finger: it stops as on a lift
+		Engine.RunFrames(3);
+		stopped = Cam.transform.position;
+		Engine.RunFrames(10);
+		Assert.Equal(stopped, Cam.transform.position);
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -122,6 +122,9 @@ public class SceneComponentsTests
 		var reflection = new GameObject("ReflectionCamera").AddComponent<Camera>();
 		reflection.transform.parent = mirror.transform;
 		mirror.AddComponent<DynamicMirror>().mainCameraName = "Main Camera";
+		eye.tag = "MainCamera"; // a copy with no camera name follows the main camera
+		var plain = ((GameObject)Object.Instantiate(mirror)).GetComponent<DynamicMirror>();
+		plain.mainCameraName = string.Empty;
 		Engine.RunFrame();
 
 		Assert.True(reflection.enabled);
@@ -130,6 +133,7 @@ public class SceneComponentsTests
 		Assert.Same(reflection.targetTexture, m.GetTexture("_MainTex"));
 		Assert.Equal(new Vector2(-1, 1), m.GetTextureScale("_MainTex")); // mirrored image
 		Near(new Vector3(-2, -1, -4).normalized, reflection.transform.forward); // the eye's ray (-2,-1,4) reflected off z = 0
+		Near(reflection.transform.forward, plain.transform.Find("ReflectionCamera").forward);
 
 		eye.transform.position = new Vector3(0, 0, -20);
 		Engine.RunFrame();
@@ -146,6 +150,7 @@ public class SceneComponentsTests
 		start.mainTextureOffset = new Vector2(0, 0.5f);
 		arrow.AddComponent<MeshRenderer>().sharedMaterial = start;
 		var uv = arrow.AddComponent<TranslateUV>();
+		var emitter = arrow.AddComponent<ParticleEmitter>();
 		uv.m_fSpeed = 2;
 		Engine.RunFrames(15);
 		Material m = arrow.renderer.sharedMaterial;
@@ -154,7 +159,10 @@ public class SceneComponentsTests
 		Engine.RunFrames(20);
 		Assert.Equal(1f, m.GetColor("_TintColor").a);
 
+		uv.SetDead(false);
+		Assert.True(emitter.emit);
 		uv.SetDead(true);
+		Assert.False(emitter.emit); // dying stops the emission
 		Engine.RunFrames(15);
 		Assert.Equal(0.5f, m.GetColor("_TintColor").a, 3);
 		Engine.RunFrames(16);

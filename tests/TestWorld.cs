@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -20,6 +21,15 @@ public static class TestWorld
 		DynamicHumanSpawnPointBehaviour.ms_iTotalCount = 0;
 		Scenes.Start();
 		return dataFolder;
+	}
+
+	/// <summary>Runs body with this thread's culture Polish (a comma for decimals), then restores it.</summary>
+	public static void InPolish(Action body)
+	{
+		CultureInfo before = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("pl-PL");
+		try { body(); }
+		finally { CultureInfo.CurrentCulture = before; }
 	}
 
 	/// <summary>Runs frames until the condition holds (at most max frames).</summary>

@@ -42,14 +42,15 @@ public class ImagesController : MonoBehaviour
                 else if (developersIcons != null)
                     developersIcons[i] = www.texture;
                 else
-                    break;
+                    yield break;
+                www.Dispose();
             }
             else
             {
                 if (developersIcons != null)
                     developersIcons[i] = null;
                 else
-                    break;
+                    yield break;
             }
         }
 
@@ -81,6 +82,7 @@ public class ImagesController : MonoBehaviour
                     investIcons[devNr][j] = www.texture;
                 else
                     break;
+                www.Dispose();
             }
             else
             {
@@ -115,7 +117,8 @@ public class ImagesController : MonoBehaviour
             else if (developersIcons != null)
                 developersIcons[i] = www.texture;
             else
-                break;
+                yield break;
+            www.Dispose();
         }
 
         investIcons = new Texture[devsNb][];
@@ -137,7 +140,8 @@ public class ImagesController : MonoBehaviour
                 else if (investIcons != null)
                     investIcons[i][j] = www.texture;
                 else
-                    break;
+                    yield break;
+                www.Dispose();
             }
         }
 
@@ -168,11 +172,14 @@ public class ImagesController : MonoBehaviour
                     developersIcons[i] = www.texture;
                 else
                     break;
+                www.Dispose();
             }
         }
 
         for (int i = 0; i < devsNb; i++)
         {
+            if (investIcons == null)
+                yield break;
             temp = XmlDataManager.GetAllLoadingScreenNames(i);
             if (!XmlDataManager.IsDeveloperEnabled(i))
                 investIcons[i] = new Texture[temp.Length];
@@ -193,6 +200,7 @@ public class ImagesController : MonoBehaviour
                         investIcons[i][j] = www.texture;
                     else
                         break;
+                    www.Dispose();
                 }
             }
         }
@@ -233,6 +241,7 @@ public class ImagesController : MonoBehaviour
 
     public IEnumerator DownloadLoadingScreen(string name)
     {
+        ClearLoadingScreen();
         WWW www;
         if (Application.isEditor)
             www = new WWW("file://" + Application.dataPath + "/Images/" + name);
@@ -243,10 +252,12 @@ public class ImagesController : MonoBehaviour
             Debug.LogError("Loading screen: " + name + "\n" + www.error);
         else
             loadingScreen = www.texture;
+        www.Dispose();
     }
 
     public IEnumerator DownloadLoadingScreen(int devNr, int invNr)
     {
+        ClearLoadingScreen();
         string name = XmlDataManager.GetLoadingScreenName(devNr, invNr);
         WWW www;
         if (Application.isEditor)
@@ -258,6 +269,7 @@ public class ImagesController : MonoBehaviour
             Debug.LogError("Loading screen: " + name + "\n" + www.error);
         else
             loadingScreen = www.texture;
+        www.Dispose();
     }
 
     public Texture GetLoadingScreen()
@@ -267,6 +279,8 @@ public class ImagesController : MonoBehaviour
 
     public void ClearLoadingScreen()
     {
+        if (loadingScreen != null)
+            DestroyImmediate(loadingScreen);
         loadingScreen = null;
     }
 

@@ -155,7 +155,7 @@ public class JoystickBehaviour : MonoBehaviour
             }
             else if (fingerID == t.fingerId)
             {
-                if (t.phase == TouchPhase.Ended)
+                if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled)
                 {
                     ResetJoystickPosition();
                     if (TouchLiftedEvent != null)

@@ -200,7 +200,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>A download: reads the file its URL names (see Engine.UrlMap), done 3 frames after it starts.</summary>
-	public class WWW : YieldInstruction
+	public class WWW : YieldInstruction, IDisposable
 	{
 		internal const int FramesToLoad = 3;
 
@@ -253,6 +253,9 @@ namespace UnityEngine
 		}
 
 		public string error { get { return isDone ? fail : null; } }
+
+		/// <summary>Frees the downloaded data, as Unity's does; textures taken from it stay.</summary>
+		public void Dispose() { data = null; }
 
 		public byte[] bytes { get { return isDone && data != null ? data : new byte[0]; } }
 

@@ -128,10 +128,10 @@ namespace UnityEngine
 			held.steps.Enqueue(new Step { phase = TouchPhase.Moved, pos = p });
 		}
 
-		internal static void HeldEnd(Vector2 p)
+		internal static void HeldEnd(Vector2 p, TouchPhase phase = TouchPhase.Ended)
 		{
 			if (held == null || held.ended) return;
-			held.steps.Enqueue(new Step { phase = TouchPhase.Ended, pos = p });
+			held.steps.Enqueue(new Step { phase = phase, pos = p });
 			held.ended = true; // no more steps accepted; it ends when this step is played
 		}
 
@@ -141,10 +141,10 @@ namespace UnityEngine
 			touches.Clear();
 			guiClick = null;
 
-			// fingers that ended last frame are gone
-			order.RemoveAll(f => f.started && f.phase == TouchPhase.Ended);
+			// fingers that ended or were canceled last frame are gone
+			order.RemoveAll(f => f.started && f.phase >= TouchPhase.Ended);
 			if (gesture != null && gesture.started && gesture.phase == TouchPhase.Ended) gesture = null;
-			if (held != null && held.started && held.phase == TouchPhase.Ended) held = null;
+			if (held != null && held.started && held.phase >= TouchPhase.Ended) held = null;
 
 			// the next scripted gesture starts once the previous one is gone
 			if (gesture == null && gestureQueue.Count > 0) {
@@ -248,6 +248,9 @@ namespace UnityEngine
 
 		/// <summary>Lift the held finger at (x, y): Ended in one frame, gone in the next.</summary>
 		public static void TouchEnd(float x, float y) { InputFeed.HeldEnd(new Vector2(x, y)); }
+
+		/// <summary>The system cancels the held finger (an interruption): Canceled in one frame, gone in the next.</summary>
+		public static void TouchCancel(float x, float y) { InputFeed.HeldEnd(new Vector2(x, y), TouchPhase.Canceled); }
 
 		/// <summary>True when no queued or running touch is left.</summary>
 		public static bool InputIdle { get { return InputFeed.Idle; } }

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.IO;
 using System;
+using System.Globalization;
 
 public class PathController : MonoBehaviour
 {
@@ -337,15 +338,11 @@ public class PathController : MonoBehaviour
         for (int i = 0; i < m_KeyPoints.Count; ++i)
         {
             PathPoint pp = (PathPoint)m_KeyPoints[i];
-            tw.WriteLine(
-                "KP " +
-                pp.m_vPos.x + " " +
-                pp.m_vPos.y + " " +
-                pp.m_vPos.z + " " +
-                pp.m_vDir.x + " " +
-                pp.m_vDir.y + " " +
-                pp.m_vDir.z + " " +
-                pp.m_fSpeed);
+            tw.WriteLine(String.Format(CultureInfo.InvariantCulture,
+                "KP {0} {1} {2} {3} {4} {5} {6} {7}",
+                pp.m_vPos.x, pp.m_vPos.y, pp.m_vPos.z,
+                pp.m_vDir.x, pp.m_vDir.y, pp.m_vDir.z,
+                pp.m_fSpeed, pp.m_fSpeedMul));
         }
         tw.WriteLine("(");
     }
@@ -366,12 +363,14 @@ public class PathController : MonoBehaviour
                 Vector3 vPos = Vector3.zero;
                 Vector3 vDir = Vector3.zero;
                 float fSpeed = 1f;
+                float fMul = 1f;
 
                 tp.Next(); vPos = tp.GetVector3();
                 tp.Next(); vDir = tp.GetVector3();
                 tp.Next(); fSpeed = tp.GetFloat();
+                tp.Next(); fMul = tp.GetFloat();
 
-                m_KeyPoints.Add(new PathPoint(vPos, vDir, fSpeed, 1f));
+                m_KeyPoints.Add(new PathPoint(vPos, vDir, fSpeed, fMul));
             }
         }
     }

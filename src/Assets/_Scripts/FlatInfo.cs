@@ -78,6 +78,8 @@ public class FlatInfo : MonoBehaviour {
 						m_Mesh.transform.localScale = transform.localScale;												
 					}
 				}
+				if(m_Mesh == null)
+					return;
 				if(m_Material != null) {					
 					m_Mesh.renderer.material = m_Material;
 				}

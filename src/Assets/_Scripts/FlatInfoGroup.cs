@@ -116,7 +116,7 @@ public class FlatInfoGroup : MonoBehaviour {
 				
 				GameObject child = transform.GetChild(i).gameObject;				
 				FlatInfo fi = child.GetComponent<FlatInfo>();								
-				if(fi != null) {					
+				if(fi != null && fi.gameObject.name.StartsWith(m_sToReplace, System.StringComparison.Ordinal)) {
 					name = fi.gameObject.name;
 					fi.gameObject.name = m_sReplacement + name.Substring(m_sToReplace.Length, name.Length - m_sToReplace.Length);
 				}

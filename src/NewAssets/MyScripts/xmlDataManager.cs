@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Xml;
+using System.Globalization;
 
 public class XmlDataManager : MonoBehaviour 
 {
@@ -427,19 +428,19 @@ public class XmlDataManager : MonoBehaviour
 						XmlNode setNode = null;
 						XmlNode dataNode = null;
 						XmlNode vecNode = null; 
-						int 	_modeNr	= -1;
-						float	_height = -1.0f;
-						float	_radius	= -1.0f;
-						float	_stpOff	= -1.0f;
-						float	_slpLim	= -1.0f;
-						float	_movFac	= -1.0f;
-						float	_gravFc = -1.0f;
-						Vector3 _locPos = -Vector3.one; 
-						int 	_camFov	= -1;
-						float 	_nearCP	= -1.0f;
 
 						for (int i = 0; i < 10; i++) 
 						{
+							int 	_modeNr	= -1;
+							float	_height = -1.0f;
+							float	_radius	= -1.0f;
+							float	_stpOff	= -1.0f;
+							float	_slpLim	= -1.0f;
+							float	_movFac	= -1.0f;
+							float	_gravFc = -1.0f;
+							Vector3 _locPos = -Vector3.one; 
+							int 	_camFov	= -1;
+							float 	_nearCP	= -1.0f;
 							setNode = paramsNode.SelectSingleNode("./SET_" + i);
 							if (setNode != null) 
 							{
@@ -455,42 +456,42 @@ public class XmlDataManager : MonoBehaviour
 								//---------
 								dataNode = setNode.SelectSingleNode("./HEIGHT");
 								if(dataNode != null)
-									_height = float.Parse(dataNode.InnerText);
+									_height = float.Parse(dataNode.InnerText, CultureInfo.InvariantCulture);
 
 								//--------
 								//Radius
 								//--------
 								dataNode = setNode.SelectSingleNode("./RADIUS");
 								if(dataNode != null)
-									_radius = float.Parse(dataNode.InnerText);
+									_radius = float.Parse(dataNode.InnerText, CultureInfo.InvariantCulture);
 
 								//------------
 								//Step offset
 								//------------
 								dataNode = setNode.SelectSingleNode("./STEP_OFFSET");
 								if(dataNode != null)
-									_stpOff = float.Parse(dataNode.InnerText);
+									_stpOff = float.Parse(dataNode.InnerText, CultureInfo.InvariantCulture);
 
 								//------------
 								//Slope limit
 								//------------
 								dataNode = setNode.SelectSingleNode("./SLOPE_LIMIT");
 								if(dataNode != null)
-									_slpLim = float.Parse(dataNode.InnerText);
+									_slpLim = float.Parse(dataNode.InnerText, CultureInfo.InvariantCulture);
 
 								//---------------
 								//Movement factor
 								//---------------
 								dataNode = setNode.SelectSingleNode("./MOVEMENT_FACTOR");
 								if(dataNode != null)
-									_movFac = float.Parse(dataNode.InnerText);
+									_movFac = float.Parse(dataNode.InnerText, CultureInfo.InvariantCulture);
 
 								//--------------
 								//Gravity value
 								//--------------
 								dataNode = setNode.SelectSingleNode("./GRAVITY_VALUE");
 								if(dataNode != null)
-									_gravFc = float.Parse(dataNode.InnerText);
+									_gravFc = float.Parse(dataNode.InnerText, CultureInfo.InvariantCulture);
 
 								//--------
 								//Local Pos.
@@ -500,15 +501,15 @@ public class XmlDataManager : MonoBehaviour
 								{
 									vecNode = dataNode.SelectSingleNode("./X");
 									if(vecNode != null)
-										_locPos.x = float.Parse(vecNode.InnerText);
+										_locPos.x = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 
 									vecNode = dataNode.SelectSingleNode("./Y");
 									if(vecNode != null)
-										_locPos.y = float.Parse(vecNode.InnerText);
+										_locPos.y = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 									
 									vecNode = dataNode.SelectSingleNode("./Z");
 									if(vecNode != null)
-										_locPos.z = float.Parse(vecNode.InnerText);
+										_locPos.z = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 								}
 
 								//-----
@@ -523,7 +524,7 @@ public class XmlDataManager : MonoBehaviour
 								//-----
 								dataNode = setNode.SelectSingleNode("./NEAR_CLIP_PLANE");
 								if(dataNode != null)
-									_nearCP = float.Parse(dataNode.InnerText);
+									_nearCP = float.Parse(dataNode.InnerText, CultureInfo.InvariantCulture);
 
 
 
@@ -658,12 +659,12 @@ public class XmlDataManager : MonoBehaviour
 						XmlNode valueNode = fogNode.SelectSingleNode("./START_DISTANCE");
 						if(valueNode != null)
 						{
-							fogStart = float.Parse(valueNode.InnerText);
+							fogStart = float.Parse(valueNode.InnerText, CultureInfo.InvariantCulture);
 						}
 						valueNode = fogNode.SelectSingleNode("./END_DISTANCE");
 						if(valueNode != null)
 						{
-							fogEnd = float.Parse(valueNode.InnerText);
+							fogEnd = float.Parse(valueNode.InnerText, CultureInfo.InvariantCulture);
 						}
 					}
 				}
@@ -728,15 +729,15 @@ public class XmlDataManager : MonoBehaviour
 										{
 											vecNode = valueNode.SelectSingleNode("./X");
 											if(vecNode != null)
-												_lightRot.x = float.Parse(vecNode.InnerText);
+												_lightRot.x = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 																	
 											vecNode = valueNode.SelectSingleNode("./Y");
 											if(vecNode != null)
-												_lightRot.y = float.Parse(vecNode.InnerText);
+												_lightRot.y = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 																	
 											vecNode = valueNode.SelectSingleNode("./Z");
 											if(vecNode != null)
-												_lightRot.z = float.Parse(vecNode.InnerText);
+												_lightRot.z = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 										}
 
 										//LIGHT COLOR
@@ -745,26 +746,26 @@ public class XmlDataManager : MonoBehaviour
 										{
 											vecNode = valueNode.SelectSingleNode("./R");
 											if(vecNode != null)
-												_lightCol.r = float.Parse(vecNode.InnerText);
+												_lightCol.r = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 											
 											vecNode = valueNode.SelectSingleNode("./G");
 											if(vecNode != null)
-												_lightCol.g = float.Parse(vecNode.InnerText);
+												_lightCol.g = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 											
 											vecNode = valueNode.SelectSingleNode("./B");
 											if(vecNode != null)
-												_lightCol.b = float.Parse(vecNode.InnerText);
+												_lightCol.b = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 										}
 
 										//LIGHT INTENSITY
 										valueNode = daytimeSetNode.SelectSingleNode("./LIGHT_INTENSITY");
 										if(valueNode != null)
-											_lightIntens = float.Parse(valueNode.InnerText);
+											_lightIntens = float.Parse(valueNode.InnerText, CultureInfo.InvariantCulture);
 
 										//SHADOW STRENGTH
 										valueNode = daytimeSetNode.SelectSingleNode("./SHADOW_STRENGTH");
 										if(valueNode != null)
-											_shadStr = float.Parse(valueNode.InnerText);
+											_shadStr = float.Parse(valueNode.InnerText, CultureInfo.InvariantCulture);
 					
 										//AMBIENT COLOR
 										valueNode = daytimeSetNode.SelectSingleNode("./AMBIENT_COLOR");
@@ -772,26 +773,26 @@ public class XmlDataManager : MonoBehaviour
 										{
 											vecNode = valueNode.SelectSingleNode("./R");
 											if(vecNode != null)
-												_ambiCol.r = float.Parse(vecNode.InnerText);
+												_ambiCol.r = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 											
 											vecNode = valueNode.SelectSingleNode("./G");
 											if(vecNode != null)
-												_ambiCol.g = float.Parse(vecNode.InnerText);
+												_ambiCol.g = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 											
 											vecNode = valueNode.SelectSingleNode("./B");
 											if(vecNode != null)
-												_ambiCol.b = float.Parse(vecNode.InnerText);
+												_ambiCol.b = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 										}
 
 										//BLOOM INTENSITY
 										valueNode = daytimeSetNode.SelectSingleNode("./BLOOM_INTENSITY");
 										if(valueNode != null)
-											_blI = float.Parse(valueNode.InnerText);
+											_blI = float.Parse(valueNode.InnerText, CultureInfo.InvariantCulture);
 
 										//BLOOM THRESHHOLD
 										valueNode = daytimeSetNode.SelectSingleNode("./BLOOM_THRESHHOLD");
 										if(valueNode != null)
-											_blT = float.Parse(valueNode.InnerText);
+											_blT = float.Parse(valueNode.InnerText, CultureInfo.InvariantCulture);
 
 										//FOG COLOR
 										valueNode = daytimeSetNode.SelectSingleNode("./FOG_COLOR");
@@ -799,15 +800,15 @@ public class XmlDataManager : MonoBehaviour
 										{
 											vecNode = valueNode.SelectSingleNode("./R");
 											if(vecNode != null)
-												_fogCol.r = float.Parse(vecNode.InnerText);
+												_fogCol.r = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 											
 											vecNode = valueNode.SelectSingleNode("./G");
 											if(vecNode != null)
-												_fogCol.g = float.Parse(vecNode.InnerText);
+												_fogCol.g = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 											
 											vecNode = valueNode.SelectSingleNode("./B");
 											if(vecNode != null)
-												_fogCol.b = float.Parse(vecNode.InnerText);
+												_fogCol.b = float.Parse(vecNode.InnerText, CultureInfo.InvariantCulture);
 										}
 										else
 										{

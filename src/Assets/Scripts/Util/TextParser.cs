@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.IO;
+using System.Globalization;
 
 
 public class TextParser {
@@ -46,7 +47,7 @@ public class TextParser {
 		
 		for(int i=0; i<m_Buffer.Length; i++) {
 			// ignore comments
-			if( m_Buffer[i] == '/' && i<(m_Buffer.Length-1) && m_Buffer[i+1] == '/' ) 
+			if( !quoted && m_Buffer[i] == '/' && i<(m_Buffer.Length-1) && m_Buffer[i+1] == '/' ) 
 			{
 				while( m_Buffer[i] != '\n' ) 
 				{
@@ -71,8 +72,8 @@ public class TextParser {
 					m_Tokens.Add(new string(tokenBuf,0,ibuf));
 					
 					ibuf = 0;
-					quoted = false;
 				}
+				quoted = false;
 				continue;
 			}
 			
@@ -99,7 +100,7 @@ public class TextParser {
 	}
 
 	public float GetFloat() {	
-		return float.Parse(GetToken());
+		return float.Parse(GetToken(), CultureInfo.InvariantCulture);
 	}
 	
 	public Vector2 GetVector2() {

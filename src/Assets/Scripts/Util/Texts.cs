@@ -73,6 +73,6 @@ public class Texts
 	
     public static bool Ready()
     {
-        return texts.Count != 0;
+        return texts != null && texts.Count != 0;
     }
 }

@@ -35,7 +35,7 @@ public class TouchPadBehaviour : MonoBehaviour
 	
 	private GUIStyle zoneStyle;
 	
-	private int fingerID; // touch ID - useles for MOUSE_BUTTON touch
+	private int fingerID = -1; // touch ID - useles for MOUSE_BUTTON touch
 	
 	private Vector2 touchAxis;
 	private Vector2 touchPosition;
@@ -99,7 +99,7 @@ public class TouchPadBehaviour : MonoBehaviour
 				newTouchPosition = GuiBehaviour.CalcToGuiCords(touch.position);
 				
 				// Check touch zone
-				if (placement == Placement.FullScreen || zoneRect.Contains(newTouchPosition))
+				if (placement == Placement.FullScreen || zoneRect.Contains(newTouchPosition) || fingerID == touch.fingerId)
 				{
 					// Bind touch with fingerID
 					if (fingerID == -1 && CheckIfTouchIsAvailable(touch))
@@ -180,7 +180,7 @@ public class TouchPadBehaviour : MonoBehaviour
 					
 				if (touchPosition == Vector2.zero)
 				{
-					if(CheckIfTouchIsAvailable(newTouchPosition))						
+					if(CheckIfTouchIsAvailable(newTouchPosition) && (placement == Placement.FullScreen || zoneRect.Contains(newTouchPosition)))
 					{
 						touchPosition = newTouchPosition;
 						

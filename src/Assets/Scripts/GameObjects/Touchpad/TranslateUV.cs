@@ -13,6 +13,7 @@ public class TranslateUV : MonoBehaviour
 	{
 		m_vTexOffset	=	renderer.material.GetTextureOffset( "_MainTex" );
 		Material	mtl	=	new Material( renderer.material );
+		Destroy( renderer.material );
 		renderer.material = mtl;
 	}
 	
@@ -29,6 +30,7 @@ public class TranslateUV : MonoBehaviour
 				m_fFade = m_fFade-	Time.deltaTime;
 				if( m_fFade <= 0.0f )
 				{
+					Destroy( renderer.material );
 					Destroy( gameObject );
 				}
 				m_cTemp.r = m_cTemp.g = m_cTemp.b = m_cTemp.a = m_fFade ;
@@ -50,7 +52,7 @@ public class TranslateUV : MonoBehaviour
 	public void SetDead( bool s )
 	{
 		m_bDead	=	s;
-		if( !s )
+		if( s )
 		{
 			particleEmitter.emit = false;
 		}

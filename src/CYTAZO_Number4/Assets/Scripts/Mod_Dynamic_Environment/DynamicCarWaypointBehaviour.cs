@@ -74,6 +74,8 @@ public class DynamicCarWaypointBehaviour : MonoBehaviour {
 		
 		if(next_waypoint_transform != null)
 		{
+			if(neighbors.Length == 0)
+				neighbors = new GameObject[1];
 			neighbors[0] = next_waypoint_transform.gameObject;
 			DynamicCarWaypointBehaviour waypoint_behaviour = next_waypoint_transform.gameObject.GetComponent(typeof(DynamicCarWaypointBehaviour)) as DynamicCarWaypointBehaviour;
 			

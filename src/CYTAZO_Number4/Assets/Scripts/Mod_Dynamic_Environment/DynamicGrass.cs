@@ -132,6 +132,7 @@ public class DynamicGrass : MonoBehaviour {
 			}			
 		}
 		
+		System.Array.Clear(m_vVerts,k*4,m_vVerts.Length-k*4);
 		m_GrassMesh.vertices = m_vVerts;
 		
 		//recalculate bounds every frame

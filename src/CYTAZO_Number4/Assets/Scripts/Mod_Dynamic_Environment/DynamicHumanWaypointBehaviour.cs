@@ -69,6 +69,8 @@ public class DynamicHumanWaypointBehaviour : MonoBehaviour {
 		
 		if(next_waypoint_transform != null)
 		{
+			if(neighbors.Length == 0)
+				neighbors = new GameObject[1];
 			neighbors[0] = next_waypoint_transform.gameObject;
 			DynamicHumanWaypointBehaviour waypoint_behaviour = next_waypoint_transform.gameObject.GetComponent(typeof(DynamicHumanWaypointBehaviour)) as DynamicHumanWaypointBehaviour;
 			

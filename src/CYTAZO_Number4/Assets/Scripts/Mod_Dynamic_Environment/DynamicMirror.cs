@@ -38,6 +38,13 @@ public class DynamicMirror : MonoBehaviour {
 		
 		if(mainCameraName != string.Empty)
 			m_MainCamera = GameObject.Find(mainCameraName).camera;
+		else
+			m_MainCamera = Camera.main;
+	}
+	
+	void OnDestroy () {
+		Destroy(m_RTT);
+		Destroy(m_Material);
 	}
 	
 	void LateUpdate () {
