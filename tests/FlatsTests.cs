@@ -44,11 +44,13 @@ public class FlatsTests
 		return dir;
 	}
 
-	// Job 3: GreenPark_flats.xml fills each FlatInfo by its id and the names of NODE_STRUCTURE; one coloured copy per flat.
+	// Job 3: GreenPark_flats.xml fills each FlatInfo by its id and the names of NODE_STRUCTURE; one coloured copy per flat;
+	// its dotted numbers read on a comma locale too.
 	[Fact]
 	public void FlatDataFillsEachFlatAndColoursOneHighlightCopyPerFlat()
 	{
-		TestWorld.OpenGreenPark();
+		TestWorld.InPolish(() => TestWorld.OpenGreenPark());
+		Assert.Equal(48.5f, Set("A1").fSurface);
 		Assert.Equal(new[] { "1", "1", "parter", "48.5 m2", "2 rooms", "6000 EUR", "291000 EUR", "wolne" }, Fields(Flat("A1")));
 		Assert.Equal(new[] { "2", "1", "1", "62 m2", "3 rooms", "5800 EUR", "359600 EUR", "rezerwacja" }, Fields(Flat("A2")));
 		Assert.Equal(new[] { "3", "1", "2", "75.3 m2", "4 rooms", "5500 EUR", "414150 EUR", "sprzedane" }, Fields(Flat("A3")));

@@ -96,11 +96,13 @@ public class AdditionalContentController : MonoBehaviour
 			{
 				Debug.LogError(data[i].bundleIniName + "\n" + www.error);
 				data[i].isBundleIniOk = false;
+				www.Dispose();
 				continue;
 			}
 
 			data[i].isBundleIniOk = true;
 			XmlDataManager.Instance().ReadAdditionalContentData(ref data[i], www.text, contentType);
+			www.Dispose();
 			if (!data[i].isBundleIniOk)
 				continue;
 
@@ -118,10 +120,12 @@ public class AdditionalContentController : MonoBehaviour
 			if (www.error != null)
 			{
 				Debug.LogError(data[i].bundleName + "\n" + www.error);
+				www.Dispose();
 				continue;
 			}
 
 			AssetBundle bundle = www.assetBundle;
+			www.Dispose();
 
 			// Prefabs and their textures.
 			for (int j = 0; j < data[i].objNames.Length; j++)

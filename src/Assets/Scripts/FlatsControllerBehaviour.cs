@@ -3,6 +3,7 @@ using System;
 using System.Xml;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class FlatsControllerBehaviour : MonoBehaviour
 {
@@ -758,7 +759,7 @@ public class FlatsControllerBehaviour : MonoBehaviour
 
 		// === set flat surface
 		setToAdd.surface = scrFI.surface;
-		if(float.TryParse(setToAdd.surface.Substring(0, setToAdd.surface.IndexOf(" ")+1), out parsedFloat))
+		if(float.TryParse(setToAdd.surface.Substring(0, setToAdd.surface.IndexOf(" ")+1), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedFloat))
 		{
 			setToAdd.fSurface = parsedFloat;
 		}
@@ -777,7 +778,7 @@ public class FlatsControllerBehaviour : MonoBehaviour
 				newPriceM2 = newPriceM2.Remove(newPriceM2.IndexOf(" "), 1);
 			}while(newPriceM2.IndexOf(" ") >= 0);
 			
-			if(float.TryParse(newPriceM2.Substring(0, newPriceM2.IndexOf(Texts.Get(81))), out parsedFloat))
+			if(float.TryParse(newPriceM2.Substring(0, newPriceM2.IndexOf(Texts.Get(81))), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedFloat))
 			{
 				setToAdd.fPriceM2 = parsedFloat;
 			}
@@ -803,7 +804,7 @@ public class FlatsControllerBehaviour : MonoBehaviour
 					newPrice = newPrice.Remove(newPrice.IndexOf(" "), 1);
 				}while(newPrice.IndexOf(" ") >= 0);
 				
-				if(float.TryParse(newPrice.Substring(0, newPrice.IndexOf(Texts.Get(81))), out parsedFloat))
+				if(float.TryParse(newPrice.Substring(0, newPrice.IndexOf(Texts.Get(81))), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedFloat))
 				{
 					setToAdd.fPrice = parsedFloat;
 				}

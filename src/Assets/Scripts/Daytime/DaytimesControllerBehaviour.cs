@@ -247,6 +247,7 @@ public class DaytimesControllerBehaviour : MonoBehaviour
 				{
 					lightmapSets[nrToStart].bundle = lmWWW.assetBundle;
 				}
+				lmWWW.Dispose();
 				lmWWW = null;
 
 				lightmapSets[nrToStart].isSetDone = true;
@@ -313,6 +314,7 @@ public class DaytimesControllerBehaviour : MonoBehaviour
 				{
 					lightmapSets[l].bundle = lmWWW.assetBundle;
 				}
+				lmWWW.Dispose();
 				lmWWW = null;
 				
 				// Increment the counter.
@@ -403,6 +405,7 @@ public class DaytimesControllerBehaviour : MonoBehaviour
 				// Use the data.
 				data = XmlDataManager.Instance().ReadDataForSkybox(www.text);
 			}
+			www.Dispose();
 			
 			// Check if we have valid data.
 			if (data.name == "NULL" || data.version == -1)
@@ -450,6 +453,7 @@ public class DaytimesControllerBehaviour : MonoBehaviour
 						
 						www.assetBundle.Unload(false);
 					}
+					www.Dispose();
 				}
 			}
 		}
