@@ -76,7 +76,6 @@ public class DisplayControllerBehaviour : MonoBehaviour
 	{
 		//set if every display is available or not
 		displayData = new bool[8];
-		isAnyDisplayAvailable = false;
 		for (int i = 0; i < 7; i++)
 		{
 			AddDisplayData(i, false);
