@@ -846,11 +846,11 @@ public class FlatsControllerBehaviour : MonoBehaviour
 	{
 		for(int i = 0; i < flatList.Count; i++)
 		{
-			FlatSet newSet = (FlatSet)flatList[i];
-			if(newSet.flatHighlight == null && newSet.flatId == flatID)
+			FlatSet setToChange = (FlatSet)flatList[i];
+			if(setToChange.flatHighlight == null && setToChange.flatId == flatID)
 			{
-				newSet.flatHighlight = flatHighlight;
-				flatList[i] = newSet;
+				setToChange.flatHighlight = flatHighlight;
+				flatList[i] = setToChange;
 				return;
 			}
 		}

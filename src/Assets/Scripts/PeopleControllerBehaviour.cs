@@ -81,11 +81,11 @@ public class PeopleControllerBehaviour : MonoBehaviour
 	
 	private void MakingStaticPeople()
 	{
-		GameObject staticLady;
-		Renderer ladyModel;
+		GameObject staticPerson;
+		Renderer personModel;
 		
-		int peopleSex;
-		int womanLook;
+		int personNr;
+		int textureNr;
 		bool correctGender = false;
 		
 		Transform pointTransform = (Transform)listOfLocations[blockIndex][staticPeopleCounter];
@@ -94,9 +94,9 @@ public class PeopleControllerBehaviour : MonoBehaviour
 		if (pointTransform.gameObject.tag=="Man")
 		{
 			do{ 
-				peopleSex = r.Next(0, people.Length);
+				personNr = r.Next(0, people.Length);
 				
-				if(String.Empty + people[peopleSex].gameObject.name[0] + people[peopleSex].gameObject.name[1] + people[peopleSex].gameObject.name[2] == "man") 
+				if(String.Empty + people[personNr].gameObject.name[0] + people[personNr].gameObject.name[1] + people[personNr].gameObject.name[2] == "man") 
 				{
 					correctGender = true;
 				}
@@ -106,9 +106,9 @@ public class PeopleControllerBehaviour : MonoBehaviour
 		else if (pointTransform.gameObject.tag=="Woman")
 		{
 			do{ 
-				peopleSex = r.Next(0, people.Length);
+				personNr = r.Next(0, people.Length);
 				
-				if(String.Empty + people[peopleSex].gameObject.name[0] + people[peopleSex].gameObject.name[1] + people[peopleSex].gameObject.name[2] == "wom") 
+				if(String.Empty + people[personNr].gameObject.name[0] + people[personNr].gameObject.name[1] + people[personNr].gameObject.name[2] == "wom") 
 				{
 					correctGender = true;
 				}
@@ -116,23 +116,23 @@ public class PeopleControllerBehaviour : MonoBehaviour
 			correctGender = false;
 		}
 		else{ 	//providing generatesd numbers
-			peopleSex = r.Next(0, people.Length);
+			personNr = r.Next(0, people.Length);
 		}
 		
-		womanLook = r.Next(0, peopleTextures[peopleSex].Length);
+		textureNr = r.Next(0, peopleTextures[personNr].Length);
 		
 		//instanciate the humans dynamically with right texture
-		staticLady = Instantiate(people[peopleSex],pointTransform.position , pointTransform.rotation) as GameObject;
-		ladyModel = staticLady.GetComponentInChildren<Renderer>();
+		staticPerson = Instantiate(people[personNr],pointTransform.position , pointTransform.rotation) as GameObject;
+		personModel = staticPerson.GetComponentInChildren<Renderer>();
 		
 		//change the models attributes
-		ladyModel.renderer.material.mainTexture = peopleTextures[peopleSex][womanLook];
-		ladyModel.renderer.castShadows = true;
-		ladyModel.renderer.receiveShadows = true;
+		personModel.renderer.material.mainTexture = peopleTextures[personNr][textureNr];
+		personModel.renderer.castShadows = true;
+		personModel.renderer.receiveShadows = true;
 		
-		Destroy(staticLady.GetComponent<DynamicHumanBehaviour>());
-		Destroy(staticLady.transform.Find("body/blob shadow projector").gameObject);
-		staticLady.transform.parent = blockContainers[blockIndex].transform;
+		Destroy(staticPerson.GetComponent<DynamicHumanBehaviour>());
+		Destroy(staticPerson.transform.Find("body/blob shadow projector").gameObject);
+		staticPerson.transform.parent = blockContainers[blockIndex].transform;
 		
 		//destroy the objects created in the editor
 		Destroy(pointTransform.gameObject);
@@ -198,13 +198,13 @@ public class PeopleControllerBehaviour : MonoBehaviour
 			m_bAutoFindSpawnPoints = false;
 			
 			Transform dynamicPeopleTransform = this.transform.Find("dynamic_people_tracks");
-			DynamicHumanSpawnPointBehaviour[] spawnPointTransforms = dynamicPeopleTransform.GetComponentsInChildren<DynamicHumanSpawnPointBehaviour>();
-            if (spawnPointTransforms.Length > 0)
+			DynamicHumanSpawnPointBehaviour[] spawnPointScripts = dynamicPeopleTransform.GetComponentsInChildren<DynamicHumanSpawnPointBehaviour>();
+            if (spawnPointScripts.Length > 0)
             {
-                spawnPoints = new GameObject[spawnPointTransforms.Length];
-                for (int i = 0; i < spawnPointTransforms.Length; i++)
+                spawnPoints = new GameObject[spawnPointScripts.Length];
+                for (int i = 0; i < spawnPointScripts.Length; i++)
                 {
-                    spawnPoints[i] = spawnPointTransforms[i].gameObject;
+                    spawnPoints[i] = spawnPointScripts[i].gameObject;
                 }
             }
 		}

@@ -35,7 +35,7 @@ public class FlatListControllerBehaviour : MonoBehaviour {
 	Rect flatListArea;
 	Vector2 flatListScroll = Vector2.zero;
 	bool areSoldFlatsVisible = true;
-	bool areAllFlastActive = true;
+	bool areAllFlatsActive = true;
 	
 	//Singleton:
 	private static FlatListControllerBehaviour instance = null;
@@ -436,17 +436,17 @@ public class FlatListControllerBehaviour : MonoBehaviour {
 		LEFT = 0.005f;
 		TOP = 0.91f;
 		
-		if(areAllFlastActive) {
+		if(areAllFlatsActive) {
 			
 			if(GUI.Button(RectPC(LEFT, TOP, 0.248f, 0.08f), Texts.Get("flats-uncheck"), buttonStyle)) {
 				
-				areAllFlastActive = false;
+				areAllFlatsActive = false;
 				scrFCB.SetAllFlatsInactive();
 			}
 		}
 		else {
 			if(GUI.Button(RectPC(LEFT, TOP, 0.248f, 0.08f), Texts.Get("flats-check"), buttonStyle)) {
-				areAllFlastActive = true;
+				areAllFlatsActive = true;
 				scrFCB.SetAllFlatsActive();
 			}
 		}

@@ -59,7 +59,7 @@ public class XmlDataManager : MonoBehaviour
 
 	public void ReadMainSettingsFromXML (string xml)
 	{
-		XmlNode investNode, tmpNode;
+		XmlNode devNode, tmpNode;
 
 		XmlDocument xmlText = new XmlDocument ();
 		xmlText.LoadXml(xml);
@@ -67,33 +67,33 @@ public class XmlDataManager : MonoBehaviour
 
 		for (int devNr = 0; devNr < xmlText.LastChild.ChildNodes.Count; devNr++) 
 		{
-			investNode = xmlText.LastChild.ChildNodes [devNr];
+			devNode = xmlText.LastChild.ChildNodes [devNr];
 
 			dData = new DevelopersData ();
-			dData.name = investNode.Attributes["NAME"].Value;
-			dData.logo = investNode.Attributes["ICON_NAME"].Value;
+			dData.name = devNode.Attributes["NAME"].Value;
+			dData.logo = devNode.Attributes["ICON_NAME"].Value;
 			dData.enabled = PlayerPrefs.GetInt(dData.name, 0);
 
 			developersData.Add (dData);
 			mainData [devNr] = new ArrayList ();
 
-			for (int invnNr = 0; invnNr < investNode.ChildNodes.Count; invnNr++) 
+			for (int invnNr = 0; invnNr < devNode.ChildNodes.Count; invnNr++) 
 			{
-				if(investNode.ChildNodes[invnNr] != null)
+				if(devNode.ChildNodes[invnNr] != null)
 				{
-					if(investNode.ChildNodes[invnNr].ChildNodes.Count != 0)
+					if(devNode.ChildNodes[invnNr].ChildNodes.Count != 0)
                     {
                         data = new MainSettingsData ();
 
-                        data.loadingscreenNameEN = investNode.ChildNodes[invnNr].SelectSingleNode ("./LOADING_SCREEN_NAME_EN").InnerText;
-                        data.loadingscreenNameDE = investNode.ChildNodes[invnNr].SelectSingleNode ("./LOADING_SCREEN_NAME_DE").InnerText;
-                        data.loadingscreenNamePL = investNode.ChildNodes[invnNr].SelectSingleNode ("./LOADING_SCREEN_NAME").InnerText;
-                        data.iniName = investNode.ChildNodes[invnNr].SelectSingleNode ("./XML_FILE_NAME").InnerText;
-                        data.sceneBundleName = investNode.ChildNodes[invnNr].SelectSingleNode ("./SCENE_FILE_NAME").InnerText;
-                        data.sceneBundleVersion = int.Parse (investNode.ChildNodes[invnNr].SelectSingleNode ("./SCENE_FILE_NAME").Attributes["VERSION"].Value);
-                        data.sceneName = investNode.ChildNodes[invnNr].SelectSingleNode ("./SCENE_NAME").InnerText;
+                        data.loadingscreenNameEN = devNode.ChildNodes[invnNr].SelectSingleNode ("./LOADING_SCREEN_NAME_EN").InnerText;
+                        data.loadingscreenNameDE = devNode.ChildNodes[invnNr].SelectSingleNode ("./LOADING_SCREEN_NAME_DE").InnerText;
+                        data.loadingscreenNamePL = devNode.ChildNodes[invnNr].SelectSingleNode ("./LOADING_SCREEN_NAME").InnerText;
+                        data.iniName = devNode.ChildNodes[invnNr].SelectSingleNode ("./XML_FILE_NAME").InnerText;
+                        data.sceneBundleName = devNode.ChildNodes[invnNr].SelectSingleNode ("./SCENE_FILE_NAME").InnerText;
+                        data.sceneBundleVersion = int.Parse (devNode.ChildNodes[invnNr].SelectSingleNode ("./SCENE_FILE_NAME").Attributes["VERSION"].Value);
+                        data.sceneName = devNode.ChildNodes[invnNr].SelectSingleNode ("./SCENE_NAME").InnerText;
 
-                        tmpNode = investNode.ChildNodes[invnNr].SelectSingleNode ("./INVESTMENT_NAME");
+                        tmpNode = devNode.ChildNodes[invnNr].SelectSingleNode ("./INVESTMENT_NAME");
                         if (tmpNode != null) {
                             data.investmentName = tmpNode.InnerText;
                         }
@@ -101,7 +101,7 @@ public class XmlDataManager : MonoBehaviour
                             data.investmentName = "NULL";
                         }
 
-                        tmpNode = investNode.ChildNodes[invnNr].SelectSingleNode ("./INVESTMENT_SIZE");
+                        tmpNode = devNode.ChildNodes[invnNr].SelectSingleNode ("./INVESTMENT_SIZE");
                         if (tmpNode != null) {
                             data.investmentSize = tmpNode.InnerText;
                         }
@@ -109,7 +109,7 @@ public class XmlDataManager : MonoBehaviour
                             data.investmentSize = "NULL";
                         }
 
-                        tmpNode = investNode.ChildNodes[invnNr].SelectSingleNode ("./APP_VERSION");
+                        tmpNode = devNode.ChildNodes[invnNr].SelectSingleNode ("./APP_VERSION");
                         if (tmpNode != null) {
                             data.appVersion = int.Parse (tmpNode.InnerText);
                         }

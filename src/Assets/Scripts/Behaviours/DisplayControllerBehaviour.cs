@@ -540,8 +540,8 @@ public class DisplayControllerBehaviour : MonoBehaviour
 			}
 			else if (flatCollider.GetType() == typeof(MeshCollider))
 			{
-				MeshCollider meshBc = flatCollider as MeshCollider;
-				flatHighlight.GetComponent<MeshFilter>().mesh = meshBc.sharedMesh;
+				MeshCollider meshCollider = flatCollider as MeshCollider;
+				flatHighlight.GetComponent<MeshFilter>().mesh = meshCollider.sharedMesh;
 				flatHighlight.transform.localScale = flatCollider.transform.localScale;
 			}
 

@@ -28,7 +28,7 @@ public class DynamicCarBehaviour : MonoBehaviour
 	private float wheelRotateAngle;
 	private float maxSteerAngle;
 	private float steerDistance;
-	private float r;
+	private float turnSide;
 	//Data for fade in and fade out
 	public float fadeInTime;
 	public float fadeOutTime;
@@ -145,10 +145,10 @@ public class DynamicCarBehaviour : MonoBehaviour
 		
 		//fill array with all neighbors
 		int counter1 = 0;
-		foreach (GameObject role in tempScript.neighbors)
+		foreach (GameObject neighbor in tempScript.neighbors)
 		{
-			neighbors[counter1] = role;
-			tempScript2 = role.GetComponent<DynamicCarWaypointBehaviour>();
+			neighbors[counter1] = neighbor;
+			tempScript2 = neighbor.GetComponent<DynamicCarWaypointBehaviour>();
 			sumWeight += tempScript2.weight;
 			counter1++;
 		}
@@ -209,11 +209,11 @@ public class DynamicCarBehaviour : MonoBehaviour
 
 			if (Vector3.Dot( body.TransformDirection(Vector3.right), roadFromVector + nextMoveVector )>=0)
 			{
-				r = 1;
+				turnSide = 1;
 			}
 			else
 			{
-				r = -1;
+				turnSide = -1;
 			}
 			turnDistanceCounter = 0;
 			isTurnSet = true;
@@ -282,19 +282,19 @@ public class DynamicCarBehaviour : MonoBehaviour
 			}
 		}
 		
-		float when;
+		float steerFactor;
 		if(distanceToWaypoint >= 0)
 		{
-			when = (steerDistance - distanceToWaypoint) / steerDistance;
+			steerFactor = (steerDistance - distanceToWaypoint) / steerDistance;
 		}
 		else
 		{
-			when = (steerDistance + distanceToWaypoint) / steerDistance;
+			steerFactor = (steerDistance + distanceToWaypoint) / steerDistance;
 		}
-		when *= r;
+		steerFactor *= turnSide;
 		
-		frontWheelL.localEulerAngles = new Vector3(0, when * maxSteerAngle, 0);
-		frontWheelR.localEulerAngles = new Vector3(0, when * maxSteerAngle, 0);
+		frontWheelL.localEulerAngles = new Vector3(0, steerFactor * maxSteerAngle, 0);
+		frontWheelR.localEulerAngles = new Vector3(0, steerFactor * maxSteerAngle, 0);
 
 	}
 	

@@ -122,13 +122,13 @@ public class DynamicCarSpawnPointBehaviour : MonoBehaviour
 				DestroyImmediate(car.transform.Find("body/shadow plane").gameObject);
 				
 				//set dynamic properties
-				DynamicCarBehaviour len = car.GetComponent<DynamicCarBehaviour>();
+				DynamicCarBehaviour carBehavior = car.GetComponent<DynamicCarBehaviour>();
 
-				len.targetWaypoint = nextNeighbor;
-				len.carSpeed = carSpeed;
+				carBehavior.targetWaypoint = nextNeighbor;
+				carBehavior.carSpeed = carSpeed;
 				
 
-				len.turnRange = nextNeighbor.GetComponent<DynamicCarWaypointBehaviour>().turnRange;
+				carBehavior.turnRange = nextNeighbor.GetComponent<DynamicCarWaypointBehaviour>().turnRange;
 			}
 			else
 			{

@@ -152,10 +152,10 @@ public class CarsControllerBehaviour : MonoBehaviour
 		DynamicCarSpawnPointBehaviour dC;
 		
 		// Go thru all spawn points.
-		foreach ( GameObject setWayPoint in spawnPoints )
+		foreach ( GameObject spawnPoint in spawnPoints )
 		{
 			// Get controller.
-			dC = setWayPoint.GetComponent<DynamicCarSpawnPointBehaviour>();
+			dC = spawnPoint.GetComponent<DynamicCarSpawnPointBehaviour>();
 			
 			// Ask it to start making it!
 			dC.SetDynamicCarsData(cars, carsTextures, driverTextures);
@@ -171,9 +171,9 @@ public class CarsControllerBehaviour : MonoBehaviour
 			// Hide ALL dynamic AND static cars.
 			locationsContainer.SetActive(visibility);
 			// Go thru all spawn points.
-			foreach ( GameObject setWayPoint in spawnPoints )
+			foreach ( GameObject spawnPoint in spawnPoints )
 			{
-				setWayPoint.SetActive(visibility);			
+				spawnPoint.SetActive(visibility);			
 			}
 			
 			// Store the visibility info.

@@ -1134,21 +1134,21 @@ public class GuiBehaviour : MonoBehaviour {
 				break;
 			}
 			case Submenu.Display: {
-				var Gui = DisplayControllerBehaviour.Instance();
+				var scrDCB = DisplayControllerBehaviour.Instance();
 				hText = MyFuncs.CalcFontSizeBasedOnHeight(Texts.Get("display"), rect.height, hText);
 				GUI.Label(rect, Texts.Get("display"), hText);
 				
 				rect = RectSc(xPos, yPos, 640f-padding, subMenuElementsHeight, subMenuElementsMaxHeight);
 				rcButtonStyle = MyFuncs.CalcFontSize(Texts.Get("display-flats"), new Vector2(rect.width-displaySubIcons[0].width, rect.height), rcButtonStyle);
-				if(Gui.IsDisplayAvailable(DisplayType.Surroundings)) {
+				if(scrDCB.IsDisplayAvailable(DisplayType.Surroundings)) {
 					GUIContent buttonIcon;
-					if(Gui.IsDisplayActive(DisplayType.Surroundings)) {
+					if(scrDCB.IsDisplayActive(DisplayType.Surroundings)) {
 						buttonIcon = new GUIContent(Texts.Get("display-buildings"), displaySubIcons[1]);
 					} else {
 						buttonIcon = new GUIContent(Texts.Get("display-buildings"), displaySubIcons[0]);
 					}
 					if(GUI.Button(rect, buttonIcon, rcButtonStyle)) {
-						Gui.SetDisplayActivity(DisplayType.Surroundings);
+						scrDCB.SetDisplayActivity(DisplayType.Surroundings);
 					}
 				} else {
 					GUI.color = Color.grey;
@@ -1158,15 +1158,15 @@ public class GuiBehaviour : MonoBehaviour {
 				
 				xPos += rect.width;
 				rect = RectSc(xPos, yPos, 640f-padding, subMenuElementsHeight, subMenuElementsMaxHeight);
-				if(Gui.IsDisplayAvailable(DisplayType.FlatsStatus) && !Gui.IsDisplayActive(DisplayType.UndergroundGarage)) {
+				if(scrDCB.IsDisplayAvailable(DisplayType.FlatsStatus) && !scrDCB.IsDisplayActive(DisplayType.UndergroundGarage)) {
 					GUIContent buttonIcon;
-					if(Gui.IsDisplayActive(DisplayType.FlatsStatus)) {
+					if(scrDCB.IsDisplayActive(DisplayType.FlatsStatus)) {
 						buttonIcon = new GUIContent(Texts.Get("display-flats"), displaySubIcons[1]);
 					} else {
 						buttonIcon = new GUIContent(Texts.Get("display-flats"), displaySubIcons[0]);
 					}
 					if(GUI.Button(rect, buttonIcon, rcButtonStyle)) {
-						Gui.SetDisplayActivity(DisplayType.FlatsStatus);
+						scrDCB.SetDisplayActivity(DisplayType.FlatsStatus);
 					}
 				} else {
 					GUI.color = Color.grey;
@@ -1177,15 +1177,15 @@ public class GuiBehaviour : MonoBehaviour {
 				xPos = padding;
 				yPos += padding + rect.height;
 				rect = RectSc(xPos, yPos, 640f-padding, subMenuElementsHeight, subMenuElementsMaxHeight);
-				if(Gui.IsDisplayAvailable(DisplayType.People) && !Gui.IsDisplayActive(DisplayType.UndergroundGarage)) {
+				if(scrDCB.IsDisplayAvailable(DisplayType.People) && !scrDCB.IsDisplayActive(DisplayType.UndergroundGarage)) {
 					GUIContent buttonIcon;
-					if(Gui.IsDisplayActive(DisplayType.People)) {
+					if(scrDCB.IsDisplayActive(DisplayType.People)) {
 						buttonIcon = new GUIContent(Texts.Get("display-people"), displaySubIcons[1]);
 					} else {
 						buttonIcon = new GUIContent(Texts.Get("display-people"), displaySubIcons[0]);
 					}
 					if(GUI.Button(rect, buttonIcon, rcButtonStyle)) {
-						Gui.SetDisplayActivity(DisplayType.People);
+						scrDCB.SetDisplayActivity(DisplayType.People);
 					}
 				} else {
 					GUI.color = Color.grey;
@@ -1194,15 +1194,15 @@ public class GuiBehaviour : MonoBehaviour {
 				}
 				xPos += rect.width;
 				rect = RectSc(xPos, yPos, 640f-padding, subMenuElementsHeight, subMenuElementsMaxHeight);
-				if(Gui.IsDisplayAvailable(DisplayType.Cars) && !Gui.IsDisplayActive(DisplayType.UndergroundGarage)) {
+				if(scrDCB.IsDisplayAvailable(DisplayType.Cars) && !scrDCB.IsDisplayActive(DisplayType.UndergroundGarage)) {
 					GUIContent buttonIcon;
-					if(Gui.IsDisplayActive(DisplayType.Cars)) {
+					if(scrDCB.IsDisplayActive(DisplayType.Cars)) {
 						buttonIcon = new GUIContent(Texts.Get("display-vehicles"), displaySubIcons[1]);
 					} else {
 						buttonIcon = new GUIContent(Texts.Get("display-vehicles"), displaySubIcons[0]);
 					}
 					if(GUI.Button(rect, buttonIcon, rcButtonStyle)) {
-						Gui.SetDisplayActivity(DisplayType.Cars);
+						scrDCB.SetDisplayActivity(DisplayType.Cars);
 					}
 				} else {
 					GUI.color = Color.grey;
@@ -1213,15 +1213,15 @@ public class GuiBehaviour : MonoBehaviour {
 				xPos = padding;
 				yPos += padding + rect.height;
 				rect = RectSc(xPos, yPos, 640f-padding, subMenuElementsHeight, subMenuElementsMaxHeight);
-				if(Gui.IsDisplayAvailable(DisplayType.Plants)) {
+				if(scrDCB.IsDisplayAvailable(DisplayType.Plants)) {
 					GUIContent buttonIcon;
-					if(Gui.IsDisplayActive(DisplayType.Plants)) {
+					if(scrDCB.IsDisplayActive(DisplayType.Plants)) {
 						buttonIcon = new GUIContent(Texts.Get("display-vegetation"), displaySubIcons[1]);
 					} else {
 						buttonIcon = new GUIContent(Texts.Get("display-vegetation"), displaySubIcons[0]);
 					}
 					if(GUI.Button(rect, buttonIcon, rcButtonStyle)) {
-						Gui.SetDisplayActivity(DisplayType.Plants);
+						scrDCB.SetDisplayActivity(DisplayType.Plants);
 					}
 				} else {
 					GUI.color = Color.grey;
@@ -1230,15 +1230,15 @@ public class GuiBehaviour : MonoBehaviour {
 				}
 				xPos += rect.width;
 				rect = RectSc(xPos, yPos, 640f-padding, subMenuElementsHeight, subMenuElementsMaxHeight);
-				if(Gui.IsDisplayAvailable(DisplayType.UndergroundGarage)) {
+				if(scrDCB.IsDisplayAvailable(DisplayType.UndergroundGarage)) {
 					GUIContent buttonIcon;
-					if(Gui.IsDisplayActive(DisplayType.UndergroundGarage)) {
+					if(scrDCB.IsDisplayActive(DisplayType.UndergroundGarage)) {
 						buttonIcon = new GUIContent(Texts.Get("display-garage"), displaySubIcons[1]);
 					} else {
 						buttonIcon = new GUIContent(Texts.Get("display-garage"), displaySubIcons[0]);
 					}
 					if(GUI.Button(rect, buttonIcon, rcButtonStyle)) {
-						Gui.SetDisplayActivity(DisplayType.UndergroundGarage);
+						scrDCB.SetDisplayActivity(DisplayType.UndergroundGarage);
 					}
 				} else {
 					GUI.color = Color.grey;

@@ -67,8 +67,8 @@ public class DynamicHumanSpawnPointBehaviour : MonoBehaviour {
 				
 				DynamicHumanBehaviour humanBehavior = newPerson.GetComponent(typeof(DynamicHumanBehaviour)) as DynamicHumanBehaviour;
 				humanBehavior.targetWaypoint = nextWaypoint;
-				DynamicHumanWaypointBehaviour spawnpointBehavior = nextWaypoint.GetComponent(typeof(DynamicHumanWaypointBehaviour)) as DynamicHumanWaypointBehaviour;
-				humanBehavior.turnRange = spawnpointBehavior.turnRange;
+				DynamicHumanWaypointBehaviour waypointBehavior = nextWaypoint.GetComponent(typeof(DynamicHumanWaypointBehaviour)) as DynamicHumanWaypointBehaviour;
+				humanBehavior.turnRange = waypointBehavior.turnRange;
 				
 				newPerson.transform.parent = myTransform;
 			}else{
