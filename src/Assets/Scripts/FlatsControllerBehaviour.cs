@@ -875,8 +875,7 @@ public class FlatsControllerBehaviour : MonoBehaviour
 	// get flat from the set
 	public FlatSet GetFlatListSet(int flatSetNr)
 	{
-		FlatSet fs = (FlatSet)flatList[flatSetNr];
-		return fs;
+		return (FlatSet)flatList[flatSetNr];
 	}
 	
 	// set flat active
@@ -1908,7 +1907,6 @@ public class FlatsControllerBehaviour : MonoBehaviour
 		m_bSortByBlockNames = bSet;
 		Debug.Log ( "Sorting by blocks is ON" );
 	}
-	private static Dictionary<string, int> al;
 	
 	private ArrayList m_BlockList = new ArrayList();
 	public bool IsOnBlockList(string sBlockName)

@@ -115,9 +115,8 @@ public class DynamicCarSpawnPointBehaviour : MonoBehaviour
 					timeCounter += Random.Range(0f, timeDelayBase);
 				}
 				
-				StaticCarBehaviour tempSCB2 = car.GetComponent<StaticCarBehaviour>();
 				//remove static car movement script
-				DestroyImmediate(tempSCB2);
+				DestroyImmediate(car.GetComponent<StaticCarBehaviour>());
 				//also remove shadow
 				DestroyImmediate(car.transform.Find("body/shadow plane").gameObject);
 				

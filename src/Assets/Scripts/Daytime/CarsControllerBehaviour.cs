@@ -101,7 +101,7 @@ public class CarsControllerBehaviour : MonoBehaviour
 		tempCar = Instantiate(cars[tempNr], loc.position, loc.rotation) as GameObject;
 
 		// Get the mesh.
-		tempMesh = (Transform)tempCar.transform.Find("body/meshes/body_mesh");
+		tempMesh = tempCar.transform.Find("body/meshes/body_mesh");
 		
 		// Apply texture.
 		foreach (Material m in tempMesh.renderer.materials)

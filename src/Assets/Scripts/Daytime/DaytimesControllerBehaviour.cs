@@ -302,7 +302,7 @@ public class DaytimesControllerBehaviour : MonoBehaviour
 				else
 				{
 					lmWWW = WWW.LoadFromCacheOrDownload("http://content.example/app/Android/Bundles/" + lightmapSets[l].bundleName,
-						(int)lightmapSets[l].bundleVersion);
+						lightmapSets[l].bundleVersion);
 				}
 				yield return lmWWW;
 				// Setup lightmap bundle here, if it came.
@@ -426,11 +426,11 @@ public class DaytimesControllerBehaviour : MonoBehaviour
 					// Get the download going!
 					if (Application.isEditor)
 					{
-						www = WWW.LoadFromCacheOrDownload("file://" + Application.dataPath + "/Bundles/" + name + ".unity3d", (int)data.version);
+						www = WWW.LoadFromCacheOrDownload("file://" + Application.dataPath + "/Bundles/" + name + ".unity3d", data.version);
 					}
 					else
 					{
-						www = WWW.LoadFromCacheOrDownload("http://content.example/app/Android/Bundles/" + name + ".unity3d", (int)data.version);
+						www = WWW.LoadFromCacheOrDownload("http://content.example/app/Android/Bundles/" + name + ".unity3d", data.version);
 					}
 					yield return www;
 					

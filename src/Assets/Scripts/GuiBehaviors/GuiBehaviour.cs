@@ -1692,7 +1692,7 @@ public class GuiBehaviour : MonoBehaviour {
 				var scY = Screen.height/800f;
 				var rectHeight = scY*height;
 				if(rectHeight>maxDim) {
-					var scMod = (float)maxDim/(float)height;
+					var scMod = maxDim/height;
 					return new Rect(x, y, scMod*width, maxDim);
 				}
 				return new Rect(x, y, scX*width, rectHeight);
@@ -1701,7 +1701,7 @@ public class GuiBehaviour : MonoBehaviour {
 				var scX = Screen.width/1280f;
 				var rectWidth = scX*width;
 				if(rectWidth>maxDim) {
-					var scMod = (float)maxDim/(float)width;
+					var scMod = maxDim/width;
 					return new Rect(x, y, maxDim, scMod*height);
 				}
 				return new Rect(x, y, rectWidth, scX*height);
@@ -1710,7 +1710,7 @@ public class GuiBehaviour : MonoBehaviour {
 				var scY = Screen.height/800f;
 				var rectHeight = scY*height;
 				if(rectHeight>maxDim) {
-					var scMod = (float)maxDim/(float)height;
+					var scMod = maxDim/height;
 					return new Rect(x, y, scMod*width, maxDim);
 				}
 				return new Rect(x, y, scY*width, rectHeight);
