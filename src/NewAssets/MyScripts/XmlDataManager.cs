@@ -878,11 +878,11 @@ public class XmlDataManager : MonoBehaviour
 				{
 					switch(i)
 					{
-					case 0:
+					case (int)DisplayType.FlatsStatus:
 						itemNode = tmpNode.SelectSingleNode("./FLATS_STATUS");
 						break;
 						
-					case 1:
+					case (int)DisplayType.Surroundings:
 						itemNode = tmpNode.SelectSingleNode("./HOUSES");
 						if(itemNode == null)
 						{
@@ -890,27 +890,27 @@ public class XmlDataManager : MonoBehaviour
 						}
 						break;
 						
-					case 2:
+					case (int)DisplayType.Plants:
 						itemNode = tmpNode.SelectSingleNode("./PLANTS");
 						break;
 
-					case 3:
+					case (int)DisplayType.People:
 						itemNode = tmpNode.SelectSingleNode("./PEOPLE");
 						break;
 						
-					case 4:
+					case (int)DisplayType.Cars:
 						itemNode = tmpNode.SelectSingleNode("./CARS");
 						break;
 
-					case 5:
+					case (int)DisplayType.UndergroundGarage:
 						itemNode = tmpNode.SelectSingleNode("./UNDERGROUND_GARAGE");
 						break;
 
-					case 6:
+					case (int)DisplayType.ParkingPlacesStatus:
 						itemNode = tmpNode.SelectSingleNode("./PARKING_PLACES_STATUS");
 						break;
 
-					case 7:
+					case (int)DisplayType.InfoPoints:
 						itemNode = tmpNode.SelectSingleNode("./INFO_POINTS");
 						break;
 						

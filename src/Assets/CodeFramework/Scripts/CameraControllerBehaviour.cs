@@ -207,14 +207,14 @@ public class CameraControllerBehaviour : MonoBehaviour
     {
         cameraParams = new CameraParams[7];
 
-        //               |Act.View Mode|   |h| |r|  |s_o| |s_l| |m_f| |g_v|  |l_p|        |f_v|   |n_c_p|
-        AddCameraParams(0,                  1f, 1f,  0.5f,  60f,  1.0f, 0.0f,   Vector3.zero,   60,    0.3f  );    // ORBITAL
-        AddCameraParams(1,                  2f, 5f,  0.5f,  60f,  1.0f, 0.0f,   Vector3.zero,   60,    0.3f  );    // FREE
-        AddCameraParams(2,                  2f, 1f,  1.0f,  90f,  0.4f, 20.0f,  new Vector3(0f, 0.8f, 0f), 60, 0.3f  );    // FPS
-        AddCameraParams(3,                  2f, 1f,  1.0f,  90f,  0.4f, 0.0f,   new Vector3(0f, 0.8f, 0f), 82, 0.1f  );    // PATH
-        AddCameraParams(4,                  2f, 1f,  1.0f,  90f,  0f,   0f,     Vector3.zero,   100,    0.1f  );    // CUBEMAP360
-        AddCameraParams(5,                  1.6f, 0.25f, 0.5f,  90f,  2f, 20.0f, new Vector3(0f, 0.8f, 0f), 60, 0.3f  );    // FLAT 360
-        AddCameraParams(6,                  1.6f, 0.3f, 0.5f,  70f,  1.5f, 10.0f, new Vector3(0f, 0.8f, 0f), 70, 0.06f  );    // FlATS control
+        //               |Act.View Mode|       |h| |r|  |s_o| |s_l| |m_f| |g_v|  |l_p|        |f_v|   |n_c_p|
+        AddCameraParams((int)ViewMode.ORBITAL,  1f, 1f,  0.5f,  60f,  1.0f, 0.0f,   Vector3.zero,   60,    0.3f  );    // ORBITAL
+        AddCameraParams((int)ViewMode.FREE,     2f, 5f,  0.5f,  60f,  1.0f, 0.0f,   Vector3.zero,   60,    0.3f  );    // FREE
+        AddCameraParams((int)ViewMode.FPS,      2f, 1f,  1.0f,  90f,  0.4f, 20.0f,  new Vector3(0f, 0.8f, 0f), 60, 0.3f  );    // FPS
+        AddCameraParams((int)ViewMode.PATH,     2f, 1f,  1.0f,  90f,  0.4f, 0.0f,   new Vector3(0f, 0.8f, 0f), 82, 0.1f  );    // PATH
+        AddCameraParams((int)ViewMode.CUBEMAP,  2f, 1f,  1.0f,  90f,  0f,   0f,     Vector3.zero,   100,    0.1f  );    // CUBEMAP360
+        AddCameraParams((int)ViewMode.FLAT_FPS, 1.6f, 0.25f, 0.5f,  90f,  2f, 20.0f, new Vector3(0f, 0.8f, 0f), 60, 0.3f  );    // FLAT 360
+        AddCameraParams((int)ViewMode.FLAT_TOP, 1.6f, 0.3f, 0.5f,  70f,  1.5f, 10.0f, new Vector3(0f, 0.8f, 0f), 70, 0.06f  );    // FlATS control
     }
 
     // Add specific set of params to CameraParams[]

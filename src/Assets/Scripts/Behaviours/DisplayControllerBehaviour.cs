@@ -92,16 +92,16 @@ public class DisplayControllerBehaviour : MonoBehaviour
 	{
 		switch (nr)
 		{
-		case 1:
+		case (int)DisplayType.Surroundings:
 			displayHouses = active;
 			break;
-		case 2:
+		case (int)DisplayType.Plants:
 			displayPlants = active;
 			break;
-		case 3:
+		case (int)DisplayType.People:
 			displayPeople = active;
 			break;
-		case 4:
+		case (int)DisplayType.Cars:
 			displayCars = active;
 			break;
 		default:
@@ -112,7 +112,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 	
 	public void DisplayStart()
 	{
-		if (displayData[0] == true)
+		if (displayData[(int)DisplayType.FlatsStatus] == true)
 		{
 			GameObject flats = GameObject.Find("flats_controller");
 			scrFCB = flats != null ? flats.GetComponent<FlatsControllerBehaviour>() : null;
@@ -124,34 +124,34 @@ public class DisplayControllerBehaviour : MonoBehaviour
 			else
 			{
 				//there's no flats controller in the scene
-				displayData[0] = false;
+				displayData[(int)DisplayType.FlatsStatus] = false;
 				Debug.LogWarning("There's no Flats Controller in the scene but flats status is available!");
 			}
 		}
-		if (displayData[1] == true)
+		if (displayData[(int)DisplayType.Surroundings] == true)
 		{
 			buildings = GameObject.Find("buildings");
 			buildings.SetActive(displayHouses);
 		}
-		if (displayData[2] == true)
+		if (displayData[(int)DisplayType.Plants] == true)
 		{
 			GameObject plantsController = GameObject.Find("plants_controller");
 			scrPlantsCB = plantsController.GetComponent<PlantsControllerBehaviour>();
 			scrPlantsCB.ShowOrHidePlants(displayPlants);
 		}
-		if (displayData[3] == true)
+		if (displayData[(int)DisplayType.People] == true)
 		{
 			GameObject peopleController = GameObject.Find("people_controller");
 			scrPeopleCB = peopleController.GetComponent<PeopleControllerBehaviour>();
 			scrPeopleCB.ShowOrHidePeople(displayPeople);
 		}
-		if (displayData[4] == true)
+		if (displayData[(int)DisplayType.Cars] == true)
 		{
 			GameObject carsController = GameObject.Find("cars_controller");
 			scrCCB = carsController.GetComponent<CarsControllerBehaviour>();
 			scrCCB.ShowOrHideCars(displayCars);
 		}
-		if (displayData[5] == true)
+		if (displayData[(int)DisplayType.UndergroundGarage] == true)
 		{
 			//find objects with garage tags
 			garageToHide = GameObject.FindGameObjectsWithTag("GarageToHide");
@@ -162,7 +162,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 			if (garageToHide.Length == 0)
 			{
 				//there are no garages to hide so set "display garages" availability to false
-				displayData[5] = false;
+				displayData[(int)DisplayType.UndergroundGarage] = false;
 			}
 			else
 			{
@@ -179,17 +179,17 @@ public class DisplayControllerBehaviour : MonoBehaviour
 				garageCurrentDisplayBools = new bool[3];
 			}
 		}
-		if (displayData[6] == true)
+		if (displayData[(int)DisplayType.ParkingPlacesStatus] == true)
 		{
 			Debug.LogWarning("Parking controller is not yet ready!");
 			
-			displayData[6] = false;
+			displayData[(int)DisplayType.ParkingPlacesStatus] = false;
 		}
-		if (displayData[7] == true)
+		if (displayData[(int)DisplayType.InfoPoints] == true)
 		{
 			Debug.LogWarning("Info points controller is not yeat ready!");
 			
-			displayData[7] = false;
+			displayData[(int)DisplayType.InfoPoints] = false;
 		}
 		//displays switched off above are not available
 		isAnyDisplayAvailable = System.Array.IndexOf(displayData, true) >= 0;
@@ -206,21 +206,21 @@ public class DisplayControllerBehaviour : MonoBehaviour
 			switch (type)
 			{
 				case DisplayType.FlatsStatus:
-				return displayData[0];
+				return displayData[(int)DisplayType.FlatsStatus];
 				case DisplayType.Surroundings:
-				return displayData[1];
+				return displayData[(int)DisplayType.Surroundings];
 				case DisplayType.Plants:
-				return displayData[2];
+				return displayData[(int)DisplayType.Plants];
 				case DisplayType.People:
-				return displayData[3];
+				return displayData[(int)DisplayType.People];
 				case DisplayType.Cars:
-				return displayData[4];
+				return displayData[(int)DisplayType.Cars];
 				case DisplayType.UndergroundGarage:
-				return displayData[5];
+				return displayData[(int)DisplayType.UndergroundGarage];
 				case DisplayType.ParkingPlacesStatus:
-				return displayData[6];
+				return displayData[(int)DisplayType.ParkingPlacesStatus];
 				case DisplayType.InfoPoints:
-				return displayData[7];
+				return displayData[(int)DisplayType.InfoPoints];
 				default:
 				return false;
 			}
@@ -257,7 +257,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 			switch (type)
 			{
 				case DisplayType.FlatsStatus:
-					if (displayData[0] == true)
+					if (displayData[(int)DisplayType.FlatsStatus] == true)
 					{
 						//toggle display bool
 						displayFlatsStaus = !displayFlatsStaus;
@@ -266,7 +266,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 					}
 					break;
 				case DisplayType.Surroundings:
-					if (displayData[1] == true)
+					if (displayData[(int)DisplayType.Surroundings] == true)
 					{
 						//toggle display bool
 						displayHouses = !displayHouses;
@@ -275,7 +275,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 					}
 					break;
 				case DisplayType.Plants:
-					if (displayData[2] == true)
+					if (displayData[(int)DisplayType.Plants] == true)
 					{
 						//toggle display bool
 						displayPlants = !displayPlants;
@@ -284,7 +284,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 					}
 					break;
 				case DisplayType.People:
-					if (displayData[3] == true)
+					if (displayData[(int)DisplayType.People] == true)
 					{
 						//toggle display bool
 						displayPeople = !displayPeople;
@@ -293,7 +293,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 					}
 					break;
 				case DisplayType.Cars:
-					if (displayData[4] == true)
+					if (displayData[(int)DisplayType.Cars] == true)
 					{
 						//toggle display bool
 						displayCars = !displayCars;
@@ -302,7 +302,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 					}
 					break;
 				case DisplayType.UndergroundGarage:
-					if (displayData[5] == true)
+					if (displayData[(int)DisplayType.UndergroundGarage] == true)
 					{
 						//toggle display bool
 						displayGarage = !displayGarage;
@@ -344,17 +344,17 @@ public class DisplayControllerBehaviour : MonoBehaviour
 							displayCars = garageCurrentDisplayBools[2];
 							
 							//toggle back plants visibility status
-							if(displayPlants && displayData[2])
+							if(displayPlants && displayData[(int)DisplayType.Plants])
 							{
 								scrPlantsCB.ShowOrHidePlants(displayPlants);
 							}
 							//toggle back people visibility status
-							if(displayPeople && displayData[3])
+							if(displayPeople && displayData[(int)DisplayType.People])
 							{
 								scrPeopleCB.ShowOrHidePeople(displayPeople);
 							}
 							//toggle back cars visibility status
-							if(displayCars && displayData[4])
+							if(displayCars && displayData[(int)DisplayType.Cars])
 							{
 								scrCCB.ShowOrHideCars(displayCars);
 							}
@@ -376,17 +376,17 @@ public class DisplayControllerBehaviour : MonoBehaviour
 							garageCurrentDisplayBools[0] = displayPlants;
 							garageCurrentDisplayBools[1] = displayPeople;
 							garageCurrentDisplayBools[2] = displayCars;
-							if(displayPlants && displayData[2])
+							if(displayPlants && displayData[(int)DisplayType.Plants])
 							{
 								scrPlantsCB.ShowOrHidePlants(false);
 							}
 							//toggle people visibility status
-							if(displayPeople && displayData[3])
+							if(displayPeople && displayData[(int)DisplayType.People])
 							{
 								scrPeopleCB.ShowOrHidePeople(false);
 							}
 							//toggle cars visibility status
-							if(displayCars && displayData[4])
+							if(displayCars && displayData[(int)DisplayType.Cars])
 							{
 								scrCCB.ShowOrHideCars(false);
 							}
@@ -397,7 +397,7 @@ public class DisplayControllerBehaviour : MonoBehaviour
 					}
 					break;
 				case DisplayType.ParkingPlacesStatus:
-					if (displayData[6] == true)
+					if (displayData[(int)DisplayType.ParkingPlacesStatus] == true)
 					{
 						Debug.LogWarning("Parking controller is not yet ready!");
 					}
@@ -410,31 +410,31 @@ public class DisplayControllerBehaviour : MonoBehaviour
 
 	public void UpdateVisibility()
 	{
-		if (displayData[1] == true)
+		if (displayData[(int)DisplayType.Surroundings] == true)
 		{
 			buildings.SetActive(displayHouses);
 		}
-		if (displayData[2] == true)
+		if (displayData[(int)DisplayType.Plants] == true)
 		{
 			scrPlantsCB.ShowOrHidePlants(displayPlants);
 		}
-		if (displayData[3] == true)
+		if (displayData[(int)DisplayType.People] == true)
 		{
 			scrPeopleCB.ShowOrHidePeople(displayPeople);
 		}
-		if (displayData[4] == true)
+		if (displayData[(int)DisplayType.Cars] == true)
 		{
 			scrCCB.ShowOrHideCars(displayCars);
 		}
-		if (displayData[6] == true)
+		if (displayData[(int)DisplayType.ParkingPlacesStatus] == true)
 		{
 			Debug.LogWarning("Parking controller is not yet ready!");
 		}
-		if (displayData[7] == true)
+		if (displayData[(int)DisplayType.InfoPoints] == true)
 		{
 			Debug.LogWarning("Info points controller is not yeat ready!");
 		}
-		if (displayData[5] == true && !displayGarage != garageToHide[0].activeInHierarchy)
+		if (displayData[(int)DisplayType.UndergroundGarage] == true && !displayGarage != garageToHide[0].activeInHierarchy)
 		{
 			foreach (GameObject go in garageToHide)
 			{
@@ -471,17 +471,17 @@ public class DisplayControllerBehaviour : MonoBehaviour
 				displayCars = garageCurrentDisplayBools[2];
 				
 				//toggle back plants visibility status
-				if(displayPlants && displayData[2])
+				if(displayPlants && displayData[(int)DisplayType.Plants])
 				{
 					scrPlantsCB.ShowOrHidePlants(displayPlants);
 				}
 				//toggle back people visibility status
-				if(displayPeople && displayData[3])
+				if(displayPeople && displayData[(int)DisplayType.People])
 				{
 					scrPeopleCB.ShowOrHidePeople(displayPeople);
 				}
 				//toggle back cars visibility status
-				if(displayCars && displayData[4])
+				if(displayCars && displayData[(int)DisplayType.Cars])
 				{
 					scrCCB.ShowOrHideCars(displayCars);
 				}
@@ -501,17 +501,17 @@ public class DisplayControllerBehaviour : MonoBehaviour
 				garageCurrentDisplayBools[0] = displayPlants;
 				garageCurrentDisplayBools[1] = displayPeople;
 				garageCurrentDisplayBools[2] = displayCars;
-				if(displayPlants && displayData[2])
+				if(displayPlants && displayData[(int)DisplayType.Plants])
 				{
 					scrPlantsCB.ShowOrHidePlants(false);
 				}
 				//toggle people visibility status
-				if(displayPeople && displayData[3])
+				if(displayPeople && displayData[(int)DisplayType.People])
 				{
 					scrPeopleCB.ShowOrHidePeople(false);
 				}
 				//toggle cars visibility status
-				if(displayCars && displayData[4])
+				if(displayCars && displayData[(int)DisplayType.Cars])
 				{
 					scrCCB.ShowOrHideCars(false);
 				}
