@@ -5,13 +5,13 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1 (pick from one, do_update), 2 (open an investment), 6 (sketch), 7 (flat model), 11 (main menu,
-/// with issue 5's cache check), through the app as the example runs it.</summary>
+/// <summary>Pick from one and do_update, opening an investment, the sketch, the flat model and the main menu with its
+/// cache check, through the app as the example runs it.</summary>
 public class AppFlowTests
 {
 	static CameraControllerBehaviour Cam { get { return CameraControllerBehaviour.Instance(); } }
 
-	/// <summary>The flat's info panel, as a tap on it opens it (the tap itself is job 5's).</summary>
+	/// <summary>The flat's info panel, as a tap on it opens it (the tap itself is tested in FlatsTests).</summary>
 	static void ShowFlat(string id)
 	{
 		FlatInfo flat = FlatsControllerBehaviour.GetInstance().GetFlatInfoByID(id);

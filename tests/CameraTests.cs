@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 8: the camera's view modes, driven through Green Park's on-screen buttons, touch pad and menu.</summary>
+/// <summary>The camera's view modes, driven through Green Park's on-screen buttons, touch pad and menu.</summary>
 public class CameraTests
 {
 	static CameraControllerBehaviour Cam { get { return CameraControllerBehaviour.Instance(); } }

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 9: Green Park's daytimes (GreenPark.xml DT_SETS, lightmap and skybox bundles) and their switching.</summary>
+/// <summary>Green Park's daytimes (GreenPark.xml DT_SETS, lightmap and skybox bundles) and their switching.</summary>
 public class DaytimesTests
 {
 	static DaytimesControllerBehaviour Daytimes { get { return DaytimesControllerBehaviour.Instance(); } }

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static SceneComponentsTests;
 
-/// <summary>Jobs 19-22: editor-time switches (acting in OnDrawGizmos/OnDrawGizmosSelected, the next frame),
+/// <summary>Editor-time switches (acting in OnDrawGizmos/OnDrawGizmosSelected, the next frame),
 /// public editing calls, and the helpers (Gui/MyFuncs, Texts, TextParser, TouchArea).</summary>
 public class EditorToolsTests
 {

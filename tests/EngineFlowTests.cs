@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issues 3 and 4 through the scripts: nested coroutines, orbit angle limits, path directions, drags and the joystick.</summary>
+/// <summary>Through the scripts: nested coroutines, orbit angle limits, path directions, drags and the joystick.</summary>
 public class EngineFlowTests
 {
 	static CameraControllerBehaviour Cam { get { return CameraControllerBehaviour.Instance(); } }
@@ -14,7 +14,7 @@ public class EngineFlowTests
 		return (Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg + 360f) % 360f;
 	}
 
-	// Issue 3: DownloadScene waits on ReadSettingsFromXML, which waits on the daytime chain (ApplyDaytimeSet three levels
+	// DownloadScene waits on ReadSettingsFromXML, which waits on the daytime chain (ApplyDaytimeSet three levels
 	// down), the flat data and the extra content; only then the loading screen goes and input is on.
 	[Fact]
 	public void OpeningAnInvestmentWaitsForItsWholeChainOfNestedCoroutines()
@@ -33,7 +33,7 @@ public class EngineFlowTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// Issue 3: on the way to the next orbit point the camera turns the long way round when the short way crosses
+	// On the way to the next orbit point the camera turns the long way round when the short way crosses
 	// the orbit point's angle limits (CameraOrbitPoint.WillCrossAngleLimit).
 	[Fact]
 	public void OrbitTransitionTurnsTheOtherWayWhenTheShortWayCrossesAnAngleLimit()
@@ -58,7 +58,7 @@ public class EngineFlowTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// Issue 3: a path rebuilt from its PathPointEditor children looks from each key point's direction to the next one's.
+	// A path rebuilt from its PathPointEditor children looks from each key point's direction to the next one's.
 	[Fact]
 	public void PathDirectionsTurnFromEachKeyPointsLookToTheNextOnes()
 	{
@@ -84,7 +84,7 @@ public class EngineFlowTests
 		Assert.Equal(Vector3.forward, path.GetDirectionAtDistance(path.GetTotalDistance())); // the end loops to the start
 	}
 
-	// Issue 4: a touch held on the joystick moves the free-view camera along its view, and stops on release.
+	// A touch held on the joystick moves the free-view camera along its view, and stops on release.
 	[Fact]
 	public void TouchOnTheJoystickMovesTheCameraInFreeView()
 	{
@@ -124,7 +124,7 @@ public class EngineFlowTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// Issue 4: on a screen too narrow for the investments row, a drag over it scrolls it.
+	// On a screen too narrow for the investments row, a drag over it scrolls it.
 	[Fact]
 	public void DragScrollsTheInvestmentMenu()
 	{

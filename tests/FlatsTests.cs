@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 3, 4, 5 and 10: flat status data, the flat list, the flat info panel and the display toggles, in Green Park.</summary>
+/// <summary>Flat status data, the flat list, the flat info panel and the display toggles, in Green Park.</summary>
 public class FlatsTests
 {
 	static FlatsControllerBehaviour Fcb { get { return FlatsControllerBehaviour.GetInstance(); } }
@@ -44,7 +44,7 @@ public class FlatsTests
 		return dir;
 	}
 
-	// Job 3: GreenPark_flats.xml fills each FlatInfo by its id and the names of NODE_STRUCTURE; one coloured copy per flat;
+	// GreenPark_flats.xml fills each FlatInfo by its id and the names of NODE_STRUCTURE; one coloured copy per flat;
 	// its dotted numbers read on a comma locale too.
 	[Fact]
 	public void FlatDataFillsEachFlatAndColoursOneHighlightCopyPerFlat()
@@ -79,7 +79,7 @@ public class FlatsTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// Job 3: a failed or empty answer from DATABASE_URLS falls back to DATABASE_BACKUP_NAMES.
+	// A failed or empty answer from DATABASE_URLS falls back to DATABASE_BACKUP_NAMES.
 	[Theory]
 	[InlineData(false, "ERROR: can't connect to database: http://www.flatdata.example/XMLs/GreenPark_flats.xml\nLoading XML Data from backup!")]
 	[InlineData(true, "Warning: Loaded XML Data is empty! Loading data from backup!")]
@@ -93,7 +93,7 @@ public class FlatsTests
 		Assert.Equal("1 room", Flat("B$1").description);
 	}
 
-	// Job 3: a flat absent from the data is sold with "-" fields; lower-case id attribute; sketch spaces and ".PDF";
+	// A flat absent from the data is sold with "-" fields; lower-case id attribute; sketch spaces and ".PDF";
 	// a floor of two digits; prices with no currency.
 	[Fact]
 	public void FlatDataRulesForMissingFlatsIdAttributesAndSketchNames()
@@ -117,7 +117,7 @@ public class FlatsTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// Issue 4: a click on a column header sorts the list by it, numbers as numbers; a second click reverses it.
+	// A click on a column header sorts the list by it, numbers as numbers; a second click reverses it.
 	[Fact]
 	public void ClickOnAFlatListHeaderSortsTheListAndASecondClickReversesIt()
 	{
@@ -135,7 +135,7 @@ public class FlatsTests
 		Assert.Equal(new[] { "Reserved", "Reserved", "Sold", "Available" }, Column("Status"));
 	}
 
-	// Job 4: tick one or all flats (their highlights follow), hide and show sold flats, show and hide the status highlights.
+	// Tick one or all flats (their highlights follow), hide and show sold flats, show and hide the status highlights.
 	[Fact]
 	public void FlatListTicksFlatsHidesSoldOnesAndShowsTheStatusHighlights()
 	{
@@ -168,7 +168,7 @@ public class FlatsTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// Job 4: a field NODE_STRUCTURE does not name ("NULL") has no column; the others widen to fill the list.
+	// A field NODE_STRUCTURE does not name ("NULL") has no column; the others widen to fill the list.
 	[Fact]
 	public void FlatListShowsColumnsOnlyForTheFieldsTheDataNames()
 	{
@@ -183,7 +183,7 @@ public class FlatsTests
 		Assert.True(headers.Last().Screen.xMax > 1200f, "last column ends at " + headers.Last().Screen.xMax);
 	}
 
-	// Issue 4: a drag over a list longer than its view scrolls it (6 flats added to the scene: absent from the data).
+	// A drag over a list longer than its view scrolls it (6 flats added to the scene: absent from the data).
 	[Fact]
 	public void DragScrollsALongFlatList()
 	{
@@ -216,7 +216,7 @@ public class FlatsTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// Job 5: a tap picks the nearest flat on its ray, highlights it and opens its info on the other half of the screen.
+	// A tap picks the nearest flat on its ray, highlights it and opens its info on the other half of the screen.
 	[Fact]
 	public void TapPicksTheNearestFlatHighlightsItAndOpensItsInfoBesideTheTap()
 	{
@@ -267,7 +267,7 @@ public class FlatsTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// Job 10: flats status marked available in a scene without the flats controller (and no flat list) is not offered.
+	// Flats status marked available in a scene without the flats controller (and no flat list) is not offered.
 	[Fact]
 	public void FlatsStatusIsNotOfferedWithoutAFlatsControllerInTheScene()
 	{
@@ -284,7 +284,7 @@ public class FlatsTests
 		}
 	}
 
-	// Job 10: surroundings and flats status toggle; the underground garage swaps the tagged objects, turns the flat
+	// Surroundings and flats status toggle; the underground garage swaps the tagged objects, turns the flat
 	// colliders off and hides the other displays, and turning it off restores them as they were.
 	[Fact]
 	public void DisplayMenuTogglesSurroundingsStatusAndTheUndergroundGarage()

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 14-18: scene components that work by themselves once in a scene.</summary>
+/// <summary>Scene components that work by themselves once in a scene.</summary>
 public class SceneComponentsTests
 {
 	internal static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)

@@ -3,7 +3,7 @@ using Xunit;
 
 public class StartTests
 {
-	/// <summary>Job 1: welcome, pick from all, toggles, save; the next start picks from the saved choice; "+" picks from all again.</summary>
+	/// <summary>Welcome, pick from all, toggles, save; the next start picks from the saved choice; "+" picks from all again.</summary>
 	[Fact]
 	public void FirstStartShowsWelcomeThenAllInvestmentsAndTheSavedPickOpensTheNextStart()
 	{

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 12 (extra content bundles) and 13 (traffic), on Green Park's sample bundles, markers and tracks.</summary>
+/// <summary>Extra content bundles and traffic, on Green Park's sample bundles, markers and tracks.</summary>
 public class TrafficTests
 {
 	/// <summary>What one mover showed while it lived.</summary>
@@ -39,7 +39,7 @@ public class TrafficTests
 		return seen.Values.ToList();
 	}
 
-	// Job 12: the sample's PLANTS, PEOPLE and CARS bundles stand at their markers (block containers without markers
+	// The sample's PLANTS, PEOPLE and CARS bundles stand at their markers (block containers without markers
 	// before and after block_01); the Display menu hides and shows each.
 	[Fact]
 	public void ExtraContentStandsAtMarkersAndDisplayMenuHidesIt()
@@ -77,7 +77,7 @@ public class TrafficTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// Job 10: PEOPLE and CARS hidden at start by the settings XML; their bundles arrive while hidden, and turned on they show.
+	// PEOPLE and CARS hidden at start by the settings XML; their bundles arrive while hidden, and turned on they show.
 	[Fact]
 	public void PeopleAndCarsHiddenAtStartShowWhenTurnedOn()
 	{
@@ -101,7 +101,7 @@ public class TrafficTests
 		}
 	}
 
-	// Job 13: people and cars spawn, fade in, walk their tracks and fade out and vanish at a "Finish" waypoint.
+	// People and cars spawn, fade in, walk their tracks and fade out and vanish at a "Finish" waypoint.
 	[Fact]
 	public void PeopleAndCarsWalkTheirTracksAndVanishAtFinish()
 	{
